@@ -217,25 +217,6 @@ namespace services.lansanix.com.mx.cfdi.v1
     }
 }
 
-namespace LansaNix.Framework.CFDi.Business.Entity.Contract
-{
-    [DataContract(Name="NominaReceptorSindicalizado", Namespace="http://schemas.datacontract.org/2004/07/LansaNix.Framework.CFDi.Business.Entity.Contract")]
-    [GeneratedCode("System.Runtime.Serialization", "3.0.0.0")]
-    public enum NominaReceptorSindicalizadoCLONE
-    {
-        [EnumMember] Sí,
-        [EnumMember] No
-    }
-
-    [DataContract(Name="NominaHorasExtraTipoHoras", Namespace="http://schemas.datacontract.org/2004/07/LansaNix.Framework.CFDi.Business.Entity.Contract")]
-    [GeneratedCode("System.Runtime.Serialization", "3.0.0.0")]
-    public enum NominaHorasExtraTipoHoras
-    {
-        [EnumMember] Dobles,
-        [EnumMember] Triples
-    }
-}
-
 namespace LorroRo
 {
     public interface IRepository

@@ -24,6 +24,14 @@ namespace FenveRex.Crypto
 
         #region Métodos Públicos
         /// <summary>
+        /// Codifica en base 64 los bytes UTF-8 de un texto.
+        /// </summary>
+        public static string Base64Encode(string text)
+        {
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+        }
+
+        /// <summary>
         /// Obtiene la información cifrada de una cadena en un arreglo de bytes
         /// utilizando la LlaveRSA
         /// </summary>
@@ -272,8 +280,6 @@ namespace FenveRex.Crypto
                 //converimos la llave publica del certificado en un manejable para la libreria base de .net
                 RSACryptoServiceProvider publicKeyProv = decoder.DecodeX509PublicKey(cert.GetPublicKey());
 
-                //Cambiamos la llave privada del certificado a partir de la llave privada ya convertida
-                cert.PrivateKey = privateKeyProv;
                 MD5CryptoServiceProvider hash = new MD5CryptoServiceProvider();
 
                 if (publicKeyProv.VerifyData(random, hash,

@@ -14,6 +14,8 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
     [KnownType(typeof(CFDiExtraResponse))]
     [KnownType(typeof(CFDiResponse))]
     [KnownType(typeof(ErrorResponse))]
+    [KnownType(typeof(CFDiCancelacionResponse))]
+    [KnownType(typeof(ConsultaReactivacionUUIDResponse))]
     public class OperationResult
     {
     }

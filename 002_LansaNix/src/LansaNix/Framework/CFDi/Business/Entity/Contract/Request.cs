@@ -9,6 +9,10 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
     [DataContract]
     [KnownType(typeof(CFDiRequestV2))]
     [KnownType(typeof(CFDiExtraRequest))]
+    [KnownType(typeof(CFDiRequestV3))]
+    [KnownType(typeof(CFDiRequestV4))]
+    [KnownType(typeof(CFDiCancelacionRequest))]
+    [KnownType(typeof(ConsultaReactivacionUUIDRequest))]
     public class Request
     {
         

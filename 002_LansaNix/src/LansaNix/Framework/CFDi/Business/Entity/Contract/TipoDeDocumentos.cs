@@ -11,7 +11,7 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
         /// <summary>
         /// Indica que el contenido se encuentra en un documento pdf
         /// </summary>
-        PortableDocument =0,
+        PDF =0,
         /// <summary>
         /// Indica que el contenido se encuentra en un reporte de CrystalReport
         /// </summary>

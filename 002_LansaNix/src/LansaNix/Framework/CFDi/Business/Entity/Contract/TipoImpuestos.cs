@@ -10,6 +10,10 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
     public enum TipoImpuestos
     {
         [EnumMember]Retenciones =0,
-        [EnumMember]Transladados = 1
+        [EnumMember]Transladados = 1,
+        // Names the builders write; each travels as the member it equals.
+        Retencion = Retenciones,
+        Traslado = Transladados,
+        Trasladados = Transladados
     }
 }

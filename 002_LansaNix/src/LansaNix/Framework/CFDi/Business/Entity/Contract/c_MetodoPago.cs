@@ -11,5 +11,6 @@ namespace LansaNix.Framework.CFDi.Business.Entity.Contract
     {
         [EnumMember]PUE = 0,
         [EnumMember]PPD =1,
+        [EnumMember]NA = 2
     }
 }
