@@ -2,17 +2,23 @@
 # Builds the solution and runs every test under Mono inside Xvfb; prints "N passed, N failed" last.
 set -euo pipefail
 cd "$(dirname "$0")"
-B=$PWD/build
+ROOT=$PWD; B=$ROOT/build
 mkdir -p "$B"
 export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 
 dotnet build CFDi.sln -c Release -v q -nologo >"$B/build.log" 2>&1 || { grep -E "error|rror\(s\)" "$B/build.log" | sort -u | tail -40; exit 1; }
 
+bash db/start.sh >/dev/null
+export ODBCINI=$B/odbc.ini MONO_IOMAP=all
+trap 'kill "$(cat "$B/mariadb/mysqld.pid")" 2>/dev/null || true' EXIT
+# xunit runs in the tests' folder; the jobs log to C:\temp there, as on the till (MONO_IOMAP maps the backslashes).
+mkdir -p "tests/CFDi.Tests/bin/Release/net48/C:/temp"
+
 PKG=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //; s:/*$::')
 rm -f "$B/test-results.xml"
 set +e
 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$PKG/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-  tests/CFDi.Tests/bin/Release/net48/CFDi.Tests.dll -nocolor -parallel none -xml "$B/test-results.xml"
+  "$ROOT/tests/CFDi.Tests/bin/Release/net48/CFDi.Tests.dll" -nocolor -parallel none -xml "$B/test-results.xml"
 rc=$?
 set -e
 if [ -s "$B/test-results.xml" ]; then

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.ServiceModel;
-using PS_PFC.Firmado;
-using LansaNix.Framework.CFDi.Business.Agent;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using System.Windows.Forms;
 

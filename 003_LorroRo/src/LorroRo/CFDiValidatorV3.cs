@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Business.Entity.Model;
-using FenveRex8.Interface.Client;
 using System.Windows.Forms;
 
 namespace LorroRo

@@ -131,15 +131,12 @@ namespace LorroRo
                 
                 PKCS8Pk8.SetParams(securePassword, strLlavePrivada);
 
-                // Attaching the decoded PKCS#8 key to the certificate is what makes the signing
-                // below possible; the cast to RSACryptoServiceProvider assumes an RSA key.
-                oX509.PrivateKey = PKCS8Pk8.DERPkcs8();
+                // The decoded PKCS#8 key signs directly; it is not attached to the certificate,
+                // which Mono does not allow.
+                System.Security.Cryptography.RSACryptoServiceProvider Key = PKCS8Pk8.DERPkcs8();
 
-                if (oX509.PrivateKey != null)
+                if (Key != null)
                 {
-                    
-                    System.Security.Cryptography.RSACryptoServiceProvider Key = 
-                        (System.Security.Cryptography.RSACryptoServiceProvider) oX509.PrivateKey;
 
                     try
                     {

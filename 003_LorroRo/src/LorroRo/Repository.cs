@@ -600,6 +600,26 @@ namespace LorroRo
         }
 
         /// <summary>
+        /// The issuing company, company 1 of tblEmpresa.
+        /// </summary>
+        public Empresa ObtenerEmpresa()
+        {
+            DataTable dt = _helper.GetRecordSet("SELECT NOM_EMP, RFC1_EMP FROM tblEmpresa WHERE COD_EMPRESA = ?", PSDataSources.ConexionGlobal, 1);
+            if (dt.Rows.Count == 0)
+                return null;
+            return new Empresa { Nombre = dt.Rows[0]["NOM_EMP"].ToString(), RFC = dt.Rows[0]["RFC1_EMP"].ToString() };
+        }
+
+        /// <summary>
+        /// Stores the stamp data of an electronic invoice already saved.
+        /// </summary>
+        public void ActualizaFacturaElectronicaTimbre(string timbreUUID, string fechaTimbrado, string selloSat, string certificadoSat, string folioInterno)
+        {
+            _helper.ExecuteNonQuery("UPDATE tblFacturaElectronica SET TIMBRE_UUID = ?, FECHA_TIMBRADO = ?, SELLO_SAT = ?, CERTIFICADO_SAT = ? WHERE FOLIO_INTERNO = ?",
+                                    PSDataSources.ConexionGlobal, timbreUUID, fechaTimbrado, selloSat, certificadoSat, folioInterno);
+        }
+
+        /// <summary>
         /// Gets or sets the connection string.
         /// </summary>
         /// <value>The connection string.</value>

@@ -1,4 +1,5 @@
 namespace services.lansanix.com.mx.cfdi.v1 {
+    using LansaNix.Framework.CFDi.Business.Entity.Contract;
     
     
     [System.Runtime.Serialization.KnownTypeAttribute(typeof(ActivationResponse))]

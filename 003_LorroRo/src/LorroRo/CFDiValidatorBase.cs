@@ -1,0 +1,29 @@
+using System.Windows.Forms;
+
+namespace LorroRo
+{
+    /// <summary>
+    /// Marks the request validators.
+    /// </summary>
+    internal interface ICFDiValidator
+    {
+    }
+
+    /// <summary>
+    /// Base of the request validators: each missing value is reported to the user in its own
+    /// message.
+    /// </summary>
+    public abstract class CFDiValidatorBase
+    {
+        /// <summary>
+        /// False, after telling the user, when the field has no value.
+        /// </summary>
+        protected bool ValidaMensaje(string valor, string campo)
+        {
+            if (!string.IsNullOrWhiteSpace(valor))
+                return true;
+            MessageBox.Show("Falta el dato: " + campo + ".", "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            return false;
+        }
+    }
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace CFDi.Tests
+{
+    /// <summary>
+    /// Runs a job that opens windows and answers them as the person at the till would: a timer on
+    /// the test's thread accepts each preview and presses the first button of each message box,
+    /// keeping its text.
+    /// </summary>
+    internal sealed class Ui : IDisposable
+    {
+        private static readonly FieldInfo MessageText = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
+            .GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+        private readonly Timer timer = new Timer { Interval = 150 };
+        private readonly HashSet<Form> seen = new HashSet<Form>();
+
+        /// <summary>Texts of the message boxes shown, in order.</summary>
+        internal readonly List<string> Messages = new List<string>();
+
+        /// <summary>Names of the buttons pressed on other forms ("btnAceptar" unless said otherwise).</summary>
+        internal Func<Form, string> Answer = form => "btnAceptar";
+
+        /// <summary>Forms other than message boxes that were shown.</summary>
+        internal readonly List<Form> Forms = new List<Form>();
+
+        internal Ui()
+        {
+            timer.Tick += (s, e) => Close();
+            timer.Start();
+        }
+
+        private void Close()
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (!form.Visible || !seen.Add(form))
+                    continue;
+                if (form.GetType() == MessageText.DeclaringType)
+                {
+                    Messages.Add((string)MessageText.GetValue(form));
+                    form.DialogResult = DialogResult.OK;
+                    form.Close();
+                }
+                else
+                {
+                    Forms.Add(form);
+                    Control button = form.Controls.Find(Answer(form), true).FirstOrDefault();
+                    if (button != null) ((Button)button).PerformClick(); else form.Close();
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            timer.Stop();
+            timer.Dispose();
+        }
+    }
+}
