@@ -46,7 +46,7 @@ namespace ServiciosElectronicos
             var v2 = r as CFDiRequestV2;
             var c = new Comprobante
             {
-                Version = "3.2", Serie = r.Serie, Folio = r.Folio, FormaPago = r.FormaDePago.ToString(),
+                Version = "3.2", Serie = r.Serie, Folio = r.Folio,
                 MetodoPago = v2 != null ? v2.MetodoDePago : null, CondicionesDePago = r.CondicionesDePago, Moneda = r.Moneda,
                 TipoDeComprobante = r.TipoDeComprobante.ToString(), LugarExpedicion = v2 != null ? v2.LugarDeExpedicion : null,
                 SubTotal = r.SubTotal, Total = r.TotalFacturar,

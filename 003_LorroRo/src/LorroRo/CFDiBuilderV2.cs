@@ -81,7 +81,7 @@ namespace LorroRo
                 // Exceptions from the engine are swallowed. datosPreFactura then keeps the empty
                 // OperationResult, so the ErrorResponse branch is skipped and nothing is shown or
                 // recorded.
-                generado = cfdSat.GenerarPrefacturaV2(cfdiRequest, noCertificado, cer, ref datosPreFactura);
+                generado = cfdSat.GenerarPrefacturaV2(cfdiRequest, noCertificado, cer, out datosPreFactura);
             }
             catch (Exception)
             {
@@ -141,6 +141,14 @@ namespace LorroRo
                 }
             }
             return generado;
+        }
+
+        /// <summary>
+        /// CFDi 3.2 has no payroll receipt: this version issues none.
+        /// </summary>
+        public override bool GenerarNomina(string strPersona, string strPeriodo, string strEmails)
+        {
+            return false;
         }
 
         /// <summary>
@@ -410,14 +418,14 @@ namespace LorroRo
                         // "VENTA DEL DIA IVA ". A '%' with no space anywhere before it makes
                         // IndexOf return -1, and Substring then throws.
                         string tem = concepto.Descripcion;
-                        string temA = Utils.ReverseString(tem);
+                        string temA = FacturacionWeb.ReverseString(tem);
                         while (temA.IndexOf('%') > -1)
                         {
                             int ini = temA.IndexOf('%');
                             int fin = temA.IndexOf(' ', ini);
                             temA = temA.Substring(fin);
                         }
-                        tem = Utils.ReverseString(temA);
+                        tem = FacturacionWeb.ReverseString(temA);
                         concepto.Descripcion = tem;
 
                         // Global invoices carry the header note and every linked sale note with

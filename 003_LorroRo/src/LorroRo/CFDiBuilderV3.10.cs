@@ -8,9 +8,6 @@ using System.Windows.Forms;
 using System.Linq;
 using System.Data;
 using LorroRo.Models;
-using LorroRo.Data;
-using LansaNix.Framework.CFDi.Business.Entity.Contract.Nomina12;
-using LorroRo.Forms;
 
 namespace LorroRo
 {

@@ -5,7 +5,6 @@ using System.Data.Odbc;
 using System.Data.OleDb;
 using System.Runtime.InteropServices;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Business.Services;
 using LorroRo.Models;
 
 namespace LorroRo

@@ -5,10 +5,7 @@ using System.Windows.Forms;
 using System.Data;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LansaNix.Framework.CFDi.Business;
-using LansaNix.CFDi;
 using System.Data.OleDb;
-using LansaNix.Framework.Helpers;
-using LansaNix.Framework.Fluent;
 
 namespace LorroRo
 {

@@ -17,12 +17,7 @@ using System.ServiceModel;
 
 
 
-using sw_mx = FinkokServices;
-using banorteCAT = BanorteCAT_v1;
-using roatan = Roatan;
 
-using QRCode;
-using Shared = FenveRex.CFDi.Shared;
 using FenveRex;
 using STC = System.Text.Encoding;
 
@@ -970,15 +965,6 @@ namespace LorroRo {
 
         }
 
-        /// <summary>
-        /// Doubles single quotes for use inside a quoted SQL literal, so "O'Neil" becomes
-        /// "O''Neil". Null stays null, and concatenating null into a query produces an empty
-        /// literal.
-        /// </summary>
-        private static string EscaparSql(string valor)
-        {
-            return valor == null ? null : valor.Replace("'", "''");
-        }
     }
 
 

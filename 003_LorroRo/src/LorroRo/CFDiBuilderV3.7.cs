@@ -4,13 +4,8 @@ using System.Data;
 using System.Xml.Serialization;
 using ThoughtWorks.QRCode.Codec;
 //Grupo PAC
-using LansaNix.Framework.WCF.Client.Proxy;
-using LansaNix.Framework.DB.EntityRepositories;
-using LansaNix.Framework.WCF.Contract.Service;
-using LansaNix.Framework.WCF.Contract.Exceptions;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LansaNix.Framework.CFDi.Business.Entity;
-using PS_GrupoPAC.v8.CFDi;                                 //Firmar CFD
 using FenveRex.Crypto;
 using System.ServiceModel;
 using System.Data.OleDb;

@@ -5,7 +5,6 @@ using System.Data;
 using System.ServiceModel;
 using System.Windows.Forms;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using NorvaZo_ConexionDB;
 using LorroRo;
 using LorroRo.Models;
 

@@ -10,6 +10,141 @@ namespace LorroRo
 {
     public partial class CFDiBuilderV3 : CFDiBuilder, ICFDiBuilderV3
     {
+        private readonly string _connectionStringDSN;
+        private readonly string _connectionStringAsistencia;
+        private readonly DatabaseHelper _databaseHelper;
+        private readonly ICFDiValidatorV3 _cfDiValidatorV3;
+        private string activeDir = string.Empty;
+
+        /// <summary>Message of the last failure, for the caller.</summary>
+        public string strErrorMessage = "";
+        /// <summary>Stamped XML of the last document, or the error record.</summary>
+        public string strRespuestaXML = "";
+        /// <summary>Set by an invoice that applies an advance: its advance note is issued next.</summary>
+        public bool boolGenerarCFDIAnticipo;
+        public string strAnticipos_FolioFactura;
+
+        public CFDiBuilderV3(string connectionStringDSN, string connectionStringAsistencia)
+            : base(connectionStringDSN, connectionStringAsistencia)
+        {
+            _connectionStringDSN = connectionStringDSN;
+            _connectionStringAsistencia = connectionStringAsistencia;
+            _databaseHelper = new DatabaseHelper(connectionStringDSN, string.IsNullOrEmpty(connectionStringAsistencia) ? connectionStringDSN : connectionStringAsistencia);
+            _cfDiValidatorV3 = new CFDiValidatorV3();
+        }
+
+        public override bool Generar(string strFacturaFolio, byte strTipoDocto, string strEmails, bool bRevisaFacturasPendientes, bool bDescuentoDesglosado,
+            byte bOrigenDatos, string metodoPago, string cuentaPago, bool imprimirNotasVenta)
+        {
+            return Generar(strFacturaFolio, strTipoDocto, strEmails, bRevisaFacturasPendientes, bDescuentoDesglosado, bOrigenDatos, metodoPago, cuentaPago, imprimirNotasVenta, false, false);
+        }
+
+        /// <summary>
+        /// Issues the invoice (1), return (4) or charge/credit document of a folio. bOrigenDatos is
+        /// not used by this version.
+        /// </summary>
+        public new bool Generar(string strFacturaFolio, byte strTipoDocto, string strEmails, bool bRevisaFacturasPendientes, bool bDescuentoDesglosado,
+            byte bOrigenDatos, string metodoPago, string cuentaPago, bool imprimirNotasVenta, bool integrarImptos, bool desglozarIEPS)
+        {
+            return Timbrar(strFacturaFolio, "0" + strTipoDocto, strEmails, true, false, () => GeneraFactura_PACIFIC(strFacturaFolio, "0" + strTipoDocto, strEmails,
+                bRevisaFacturasPendientes, bDescuentoDesglosado, metodoPago, cuentaPago, imprimirNotasVenta, integrarImptos, desglozarIEPS));
+        }
+
+        /// <summary>
+        /// Issues the advance note of a folio; autoTimbrar stamps it without the preview, as after
+        /// the invoice that applies it.
+        /// </summary>
+        public bool GenerarAnticipo(string strFacturaFolio, byte strTipoDocto, string strEmails, bool autoTimbrar)
+        {
+            return Timbrar(strFacturaFolio, "0" + strTipoDocto, strEmails, true, autoTimbrar, () => GeneraAnticipo_PACIFIC(strFacturaFolio, "0" + strTipoDocto, strEmails));
+        }
+
+        /// <summary>
+        /// Issues the payment complement of a payment folio (totals 0, as the complement requires).
+        /// </summary>
+        public bool GenerarPagos(string strFacturaFolio, byte strTipoDocto, string strEmails, bool bRevisaFacturasPendientes, bool bDescuentoDesglosado,
+            byte bOrigenDatos, string metodoPago, string cuentaPago, bool imprimirNotasVenta)
+        {
+            return Timbrar(strFacturaFolio, "0" + strTipoDocto, strEmails, false, false, () => GeneraPagos_PACIFIC(strFacturaFolio, "0" + strTipoDocto, strEmails,
+                bRevisaFacturasPendientes, bDescuentoDesglosado, metodoPago, cuentaPago, imprimirNotasVenta));
+        }
+
+        /// <summary>
+        /// Issues an invoice that carries the INE complement.
+        /// </summary>
+        public bool GenerarINE(string strFacturaFolio, string strEmails, bool bDescuentoDesglosado, bool bImprimirNotasVenta, string tipoProceso, string tipoComite,
+            int idContabilidad, string claveEntidad, string ambito, bool integrarImptos, bool desglozarIEPS)
+        {
+            return Timbrar(strFacturaFolio, "01", strEmails, true, false, () => GeneraINE_PACIFIC(strFacturaFolio, strEmails, bDescuentoDesglosado, bImprimirNotasVenta,
+                tipoProceso, tipoComite, idContabilidad, claveEntidad, ambito, integrarImptos, desglozarIEPS));
+        }
+
+        /// <summary>
+        /// Issues the transfer (type 9, totals 0) of a folio. This version carries no Carta Porte
+        /// complement, so cartaPorte and bOrigenDatos are not used.
+        /// </summary>
+        public bool GenerarTraslados(string strFacturaFolio, byte strTipoDocto, string strEmails, byte bOrigenDatos, string metodoPago, string cuentaPago, bool cartaPorte)
+        {
+            return Timbrar(strFacturaFolio, "0" + strTipoDocto, strEmails, false, false, () => GeneraFactura_PACIFIC(strFacturaFolio, "0" + strTipoDocto, strEmails,
+                false, false, metodoPago, cuentaPago, false, false, false));
+        }
+
+        /// <summary>
+        /// Issues the payroll receipt of a person for a period; its folio is "person-period". The
+        /// receipt is stamped without a preview and stored in tblRecibosEnc.
+        /// </summary>
+        public override bool GenerarNomina(string strPersona, string strPeriodo, string strEmails)
+        {
+            string folio = strPersona + "-" + strPeriodo;
+            CFDiRequestV3 request = Construir(folio, "05", strEmails, true, () => GeneraNomina_PACIFIC(strPersona, strPeriodo, strEmails, folio));
+            if (request == null)
+                return false;
+            CFDiBuilderResponse respuesta = Prefacturar(request, folio, "05", strEmails,
+                pre => MostrarPrerecibo(strPersona, strPeriodo, pre, pre.FolioPrefactura, folio, request.Emisor.RFC));
+            strRespuestaXML = respuesta.XmlResponse;
+            strErrorMessage = respuesta.ErrorMessage;
+            return respuesta.ProcesoExitoso;
+        }
+
+        /// <summary>
+        /// Builds and validates a request, then pre-invoices, previews, seals, stamps and stores it
+        /// and writes its QR image. A request that can't be built or validated is left pending.
+        /// </summary>
+        private bool Timbrar(string folio, string tipoDocto, string emails, bool validarTotales, bool autoTimbrar, Func<CFDiRequestV3> construir)
+        {
+            CFDiRequestV3 request = Construir(folio, tipoDocto, emails, validarTotales, construir);
+            if (request == null)
+                return false;
+            CFDiBuilderResponse respuesta = Prefacturar(request, folio, tipoDocto, emails,
+                pre => MostrarPrefactura(request.TipoDeComprobantePS, pre, pre.FolioPrefactura, folio, request.Emisor.RFC, autoTimbrar));
+            if (respuesta.ProcesoExitoso)
+                Generar_QRCodeImagen(folio);
+            strRespuestaXML = respuesta.XmlResponse;
+            strErrorMessage = respuesta.ErrorMessage;
+            return respuesta.ProcesoExitoso;
+        }
+
+        private CFDiRequestV3 Construir(string folio, string tipoDocto, string emails, bool validarTotales, Func<CFDiRequestV3> construir)
+        {
+            CFDiRequestV3 request;
+            try
+            {
+                request = construir();
+            }
+            catch (Exception ex)
+            {
+                strErrorMessage = ex.Message;
+                Repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, ex.Message);
+                return null;
+            }
+            if (request == null || !_cfDiValidatorV3.Execute(request, validarTotales))
+            {
+                Repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, string.Empty);
+                return null;
+            }
+            return request;
+        }
+
         /// <summary>
         /// Builds the electronic tax document request for one folio. strTipoDocto picks the source
         /// tables: "01" reads an invoice from tblFacturasEnc, "04" reads a return from

@@ -3,14 +3,10 @@ using System.Data;
 using System.Linq;
 using System;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Business.Entity.Enum;
 using System.Windows.Forms;
 using LorroRo.Models;
 using System.Data.OleDb;
-using LansaNix.CFDi;
-using LorroRo.EntityConfig;
 using System.Xml.Serialization;
-using LansaNix.CFDi.DataEntities;
 using System.Data.SqlClient;
 using LansaNix.Framework.CFDi.Business.Entity;
 
@@ -146,7 +142,7 @@ namespace LorroRo
             request.CfdiRelacionados = relacionados;
             // The provider name depends only on whether the repository's connection is OleDb;
             // anything else is treated as Odbc.
-            request.Emisor = LansaNix.CFDi.CacheFacturacion.ObtenerEmisor(this.Repository.ConnectionString, this.Repository.Provider.CreateConnection() is OleDbConnection ? "System.Data.OleDb" : "System.Data.Odbc", "1");
+            request.Emisor = CacheFacturacion.ObtenerEmisor(this.Repository.ConnectionString, this.Repository.Provider.CreateConnection() is OleDbConnection ? "System.Data.OleDb" : "System.Data.Odbc", "1");
 
             sSql = "SELECT tblCatClientes.NOM_CLI, tblCatClientes.RFC_CLI, tblCatClientes.CALL_NUM, tblCatClientes.COP_CLI, tblCatClientes.COL_CLI, tblCiudad.DES_CID, tblCiudad.MUN_CID, tblEstado.DES_EST, tblPais.DES_PAIS, tblCatClientes.NUM_EXT, tblCatClientes.NUM_INT, tblPais.NOM_PAIS, tblCatClientes.RIF_CFDI FROM tblCatClientes\r\n                            INNER JOIN tblCiudad on tblCatClientes.COD_CID = tblCiudad.COD_CID\r\n                            INNER JOIN tblEstado  on tblCatClientes.COD_EST = tblEstado.COD_EST\r\n                            INNER JOIN tblPais on tblCatClientes.COD_PAIS = tblPais.COD_PAIS\r\n                            WHERE COD_CLI = (SELECT DISTINCT COD_CLI FROM tblFacturasEnc WHERE FOLIO_FAC = '" + strFolioGlobalSql + "' )";
 

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using FenveRex8.Interface.Client;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 
 

@@ -1,11 +1,4 @@
-using LansaNix.CFDi.Engine8;
-using LansaNix.CFDi.Engine8.Business;
-using LansaNix.CFDi.Engine8.Business.Settings;
-using LansaNix.CFDi.Engine8.Common.Logging;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.CFDi.Services.Service;
-using LansaNix.Framework.CFDi.Services.Service.Contract;
-using LorroRo.FacturacionElectronica.LansaNix;
 using LorroRo.Models;
 using System;
 using System.Collections.Generic;
@@ -24,15 +17,6 @@ namespace LorroRo
     /// </summary>
     public partial class CFDiBuilderV4 : CFDiBuilder, ICFDiBuilderV3
     {
-        /// <summary>
-        /// Escapa las comillas simples de un valor que se concatena en una consulta SQL.
-        /// </summary>
-        private static string EscaparValorSql(string valor)
-        {
-            // Single quotes are doubled, so A'B becomes A''B. A null value stays null.
-            return valor == null ? null : valor.Replace("'", "''");
-        }
-
         /// <summary>
         /// Busca la Factura o la Nota de Venta que está relacionada con el folio recibido.
         /// </summary>

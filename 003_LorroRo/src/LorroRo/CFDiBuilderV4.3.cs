@@ -7,9 +7,7 @@ using System.Linq;
 using System.Text;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LansaNix.Framework.CFDi.Business;
-using LansaNix.Framework.CFDi.Business.Common;
 using System.Windows.Forms;
-using EvtaRa;
 namespace LorroRo
 {
     public partial class CFDiBuilderV4 : CFDiBuilder, ICFDiBuilderV3, ICFDiBuilder

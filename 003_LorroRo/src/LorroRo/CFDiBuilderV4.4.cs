@@ -1,6 +1,5 @@
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using System;
-using LorroRo.Repositories;
 
 namespace LorroRo
 {
@@ -16,7 +15,6 @@ namespace LorroRo
             CFDIReq = GeneraFactura_PACIFIC(strFacturaFolio, "01", strEmails, false, bDescuentoDesglosado, "", "", bImprimirNotasVenta, 
                 integrarImptos,desglozarIEPS);
             LorroRo.Models.ParametrosGenerales GEN = Repository.GetEmpresaParametrosGenerales();
-            Repositories.Repository Rep = new Repositories.Repository(_connectionStringDSN, _connectionStringAsistencia);
             string TipoAmbito = string.Empty;
             ComplementoINE INE = new ComplementoINE();
             INE.Version = "1.1";

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using LorroRo.Models;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
-using LansaNix.Framework.Data;
 using LansaNix.Framework.CFDi.Business.Entity;
 using System.Windows.Forms;
 using System.Xml;
@@ -186,7 +185,7 @@ namespace LorroRo
                     // empty reference.
                     dtRenglones = Repository.FillRecordSet(" SELECT tblrenalmacen.* ,tblCatArticulos.DES1_ART, tblCatArticulos.CVE_CFDI, tblCatArticulos.UND_CFDI, tblCatUnidades.DES_UND, tblCatUnidades.CVE_CFDI AS CVEUND_CFDI FROM (tblrenalmacen INNER JOIN tblCatArticulos ON tblrenalmacen.COD1_ART = tblCatArticulos.COD1_ART) INNER JOIN tblCatUnidades ON tblrenalmacen.COD_UND = tblCatUnidades.COD_UND LEFT JOIN tblgralalmacen ON tblgralalmacen.REF_MOV = tblrenalmacen.REF_MOV WHERE tblrenalmacen.REF_MOV ='" + TextoSql(folioTemp) + "'");
 
-                    List<ConceptoV33> partidas = new List<ConceptoV33>();
+                    List<ConceptoV4> partidas = new List<ConceptoV4>();
                     foreach (DataRow row in dtRenglones.Rows)
                     {
                         strUnidadClave = row["UND_CFDI"].ToString();

@@ -9,9 +9,7 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
 
-using FenveRex8.Entity;
 
-using LorroRo.Extensions;
 using LorroRo.Models;
 
 using LansaNix.Framework.CFDi.Business.Entity.Contract;

@@ -9,19 +9,14 @@ using System.Net.Mail;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
-using LansaNix.Framework.CFDi.Business.Entity.Catalog;
-using LansaNix.Framework.CFDi.Business.Entity.Complemento.Ine;
 using LansaNix.Framework.CFDi.Business.Entity.Contract;
 using LansaNix.Framework.CFDi.Engine;
 using FenveRex;
 using FenveRex.Crypto;
 using LorroRo.Models;
 using ThoughtWorks.QRCode.Codec;
-using ThoughtWorks.QRCode.Codec.Data;
 using CFDiRequest = LansaNix.Framework.CFDi.Business.Entity.Contract.CFDiRequest;
 using CFDiRequestV4 = LansaNix.Framework.CFDi.Business.Entity.Contract.CFDiRequestV4;
-using CFDiTipoRelacion = LansaNix.Framework.CFDi.Business.Entity.CFDi.CFDiTipoRelacion;
-using ComplementoCCEE = LansaNix.Framework.CFDi.Business.Entity.Contract.ComplementoCCEE;
 using OperationResult = LansaNix.Framework.CFDi.Business.Entity.Contract.OperationResult;
 using PS50 = System.Data.SqlClient;
 
@@ -29,7 +24,7 @@ using PS50 = System.Data.SqlClient;
 
 namespace LorroRo
 {
-    public class CFDiBuilderV4 : CFDiBuilder, ICFDiBuilderV3, ICFDiBuilder
+    public partial class CFDiBuilderV4 : CFDiBuilder, ICFDiBuilderV3, ICFDiBuilder
     {
         private readonly ICFDiValidatorV4 _cfDiValidatorV4;
         public string strErrorMessage;

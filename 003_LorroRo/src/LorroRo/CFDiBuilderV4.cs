@@ -7,33 +7,14 @@ namespace LorroRo
   using System.ServiceModel.Security.Tokens;
   using System.Windows.Forms;
 
-  using IManager;
-  using IRepository;
 
-  using LansaNix.Framework.CFDi.Business.Contract;
   using LansaNix.Framework.CFDi.Business.Entity.Contract;
-  using LansaNix.Framework.CFDi.ContractEngine.Services;
-  using LansaNix.Framework.CFDi.ContractEngine.Service;
-  using LansaNix.Framework.CertificacionCFDiV4.Entity;
-  using LansaNix.PFDAA.Utils.Conversion;
-  using LansaNix.PFDAA.Utils.Tipeado;
 
   using LorroRo.Models;
 
   /// <summary>Class CFDiBuilderV4.</summary>
   public partial class CFDiBuilderV4 : CFDiBuilder, ICFDiBuilderV3
     {
-        /// <summary>
-        /// Doubles each apostrophe so the value can sit inside a single-quoted SQL literal: CAJA'1
-        /// becomes CAJA''1. Null is returned as null, and string concatenation then turns it into
-        /// an empty literal. Numeric values such as NUM_MOV and tax codes are concatenated
-        /// elsewhere without passing through here.
-        /// </summary>
-        private static string EscaparValorSql(string valor)
-        {
-            return valor == null ? null : valor.Replace("'", "''");
-        }
-
         /// <summary>
         /// Builds the CFDI 4.0 request for one stored document. strTipoDocto arrives as a
         /// two-character code ("00", "01", "04"); any other code is read from the charges and

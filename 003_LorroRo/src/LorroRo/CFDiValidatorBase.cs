@@ -16,11 +16,12 @@ namespace LorroRo
     public abstract class CFDiValidatorBase
     {
         /// <summary>
-        /// False, after telling the user, when the field has no value.
+        /// False, after telling the user, when the field is present but blank. A null field is
+        /// one the builders leave out of the document on purpose, and passes.
         /// </summary>
         protected bool ValidaMensaje(string valor, string campo)
         {
-            if (!string.IsNullOrWhiteSpace(valor))
+            if (valor == null || valor.Trim().Length > 0)
                 return true;
             MessageBox.Show("Falta el dato: " + campo + ".", "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             return false;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace LorroRo
@@ -728,6 +729,53 @@ namespace LorroRo
         }
 
 
+
+        /// <summary>
+        /// Has the engine make the pre-invoice of a validated request (CFDi 3.3 or 4.0) with the
+        /// cached credentials and hands it to mostrar, which previews, seals, stamps and stores
+        /// it. An error of the service is shown and the document is left pending with it.
+        /// </summary>
+        protected LorroRo.Models.CFDiBuilderResponse Prefacturar(LansaNix.Framework.CFDi.Business.Entity.Contract.Request request, String folioFactura, String tipoDocto, String emails,
+            Func<LansaNix.Framework.CFDi.Business.Entity.Contract.CFDiResponse, LorroRo.Models.CFDiBuilderResponse> mostrar)
+        {
+            var respuesta = new LorroRo.Models.CFDiBuilderResponse { ErrorMessage = "" };
+            KeyValuePair<string, string> credenciales;
+            try
+            {
+                credenciales = CacheFacturacion.CredencialesFactura(_repository.ConnectionString, _repository.Provider.CreateConnection() is System.Data.OleDb.OleDbConnection ? "System.Data.OleDb" : "System.Data.Odbc");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                respuesta.ErrorMessage = ex.Message;
+                return respuesta;
+            }
+
+            var cfdi = new LansaNix.Framework.CFDi.Engine.CFDi();
+            LansaNix.Framework.CFDi.Business.Entity.Contract.OperationResult prefactura;
+            var requestV4 = request as LansaNix.Framework.CFDi.Business.Entity.Contract.CFDiRequestV4;
+            if (requestV4 != null)
+                cfdi.GenerarPrefacturaV4(requestV4, credenciales.Key, credenciales.Value, out prefactura);
+            else
+                cfdi.GenerarPrefacturaV3((LansaNix.Framework.CFDi.Business.Entity.Contract.CFDiRequestV3)request, credenciales.Key, credenciales.Value, out prefactura);
+
+            var error = prefactura as LansaNix.Framework.CFDi.Business.Entity.Contract.ErrorResponse;
+            if (error != null)
+            {
+                respuesta.ErrorMessage = "La factura '" + folioFactura + "' no pudo ser generada.\r\nErrorID: " + error.ErrorID + "\r\nMensaje: " + error.Mensaje;
+                MessageBox.Show(respuesta.ErrorMessage, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                respuesta.XmlResponse = "<EI><INVOICES><INVOICE FolioInterno=\"" + folioFactura + "\" TipoDeComprobante=\"" + tipoDocto + "\" status=\"-1\" folio_fiscal=\"\" serie_fiscal=\"\" " +
+                    "error_message=\"Error al comunicarse con el Broker.\" sello=\"\" anoAprobacion=\"\" noAprobacion=\"\" noCertificado=\"\" cadenaOriginal=\"\" /></INVOICES></EI>";
+                _repository.GuardaEntblFEPendientes(folioFactura, tipoDocto, emails, respuesta.ErrorMessage);
+                return respuesta;
+            }
+
+            respuesta = mostrar((LansaNix.Framework.CFDi.Business.Entity.Contract.CFDiResponse)prefactura);
+            // A stamp that failed with a message stays pending; one the user declined does not.
+            if (!respuesta.ProcesoExitoso && !string.IsNullOrEmpty(respuesta.ErrorMessage))
+                _repository.GuardaEntblFEPendientes(folioFactura, tipoDocto, emails, respuesta.ErrorMessage);
+            return respuesta;
+        }
 
         /// <summary>
         /// This overload with tax options always returns false and does nothing.

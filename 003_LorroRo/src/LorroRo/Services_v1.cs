@@ -251,6 +251,14 @@ namespace LorroRo
         bool GenerarNomina(string strPersona, string strPeriodo, string strEmails);
     }
 
+    internal interface ICFDiBuilderV2 : ICFDiBuilder
+    {
+    }
+
+    internal interface ICFDiBuilderV3 : ICFDiBuilder
+    {
+    }
+
     internal interface ICFDiValidatorV2 : ICFDiValidator
     {
         bool Execute(CFDiRequestV2 request);

@@ -8,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 
-using WcfContrib.ServiceModel.Clients;
 
 using FenveRex.Crypto;
 using LorroRo.Models;
@@ -235,8 +234,8 @@ namespace LorroRo
         {
             // The validator can report a warning even when it returns true, so the message is
             // shown regardless of the result.
-            string errorMensaje = string.Empty; //se pasa al método como referencia, para obtener el mensaje de error del método aunque la salida sea true
-            bool isValid = (new Utils().ValidateCertificate(certificadoB64, llaveB64, clave, true, ref errorMensaje));
+            string errorMensaje = string.Empty; //se pasa al método como salida, para obtener el mensaje de error del método aunque la salida sea true
+            bool isValid = (new Utils().ValidateCertificate(certificadoB64, llaveB64, clave, true, out errorMensaje));
             if (errorMensaje != "")
                 MostrarMensaje(errorMensaje);
             
