@@ -9,6 +9,9 @@ export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
 dotnet build CFDi.sln -c Release -v q -nologo >"$B/build.log" 2>&1 || { grep -E "error|rror\(s\)" "$B/build.log" | sort -u | tail -40; exit 1; }
 
 bash db/start.sh >/dev/null
+# The ticket printer: a CUPS queue "TICKET" that prints to PDF files (cups-pdf).
+pgrep -x cupsd >/dev/null || cupsd
+lpstat -p TICKET >/dev/null 2>&1 || lpadmin -p TICKET -v cups-pdf:/ -E -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
 export ODBCINI=$B/odbc.ini MONO_IOMAP=all
 trap 'kill "$(cat "$B/mariadb/mysqld.pid")" 2>/dev/null || true' EXIT
 # xunit runs in the tests' folder; the jobs log to C:\temp there, as on the till (MONO_IOMAP maps the backslashes).

@@ -16,6 +16,7 @@ namespace ServiciosElectronicos
         public string EmisorRfc, EmisorNombre, EmisorRegimen, ReceptorRfc, ReceptorNombre, UsoCFDI, ReceptorCP, ReceptorRegimen;
         public List<Partida> Conceptos = new List<Partida>();
         public List<ComplementoCfdiBase> Complementos = new List<ComplementoCfdiBase>();
+        public ComprobanteCfdiRelacionados Relacionados;
         public DateTime Fecha = DateTime.Now;
 
         internal sealed class Partida
@@ -73,6 +74,7 @@ namespace ServiciosElectronicos
             };
             c.Emisor(r.Emisor);
             c.Receptor(r.Receptor, r.Receptor);
+            c.Relacionados = r.CfdiRelacionados;
             foreach (ConceptoV33 p in r.Conceptos ?? new List<ConceptoV33>())
                 c.Conceptos.Add(Partida33(p));
             if (r.Complemento != null) c.Complementos.AddRange(r.Complemento.Complementos);
@@ -91,6 +93,7 @@ namespace ServiciosElectronicos
             };
             c.Emisor(r.Emisor);
             c.Receptor(r.Receptor, r.Receptor);
+            c.Relacionados = r.CfdiRelacionados;
             if (r.Receptor != null) { c.ReceptorCP = r.Receptor.DomicilioFiscalReceptor; c.ReceptorRegimen = r.Receptor.RegimenFiscalReceptor; }
             foreach (ConceptoV4 p in r.Conceptos ?? new List<ConceptoV4>())
             {

@@ -16,7 +16,7 @@ namespace ServiciosElectronicos
     /// <summary>
     /// The stamping service: one operation, dispatched by the header's Action and Version.
     /// </summary>
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
     public class ServicioElectronicos : IServicioElectronicos
     {
         private const string NsTfd = "http://www.sat.gob.mx/TimbreFiscalDigital";
@@ -173,6 +173,12 @@ namespace ServiciosElectronicos
                 "Certificado", r.CertificadoDigital, "CondicionesDePago", d.CondicionesDePago, "SubTotal", Comprobante.Importe(d.SubTotal),
                 "Descuento", d.Descuento > 0 ? Comprobante.Importe(d.Descuento) : null, "Moneda", d.Moneda, "Total", Comprobante.Importe(d.Total),
                 "TipoDeComprobante", d.TipoDeComprobante, "MetodoPago", d.MetodoPago, "LugarExpedicion", d.LugarExpedicion);
+            if (d.Relacionados != null && d.Relacionados.CfdiRelacionado != null)
+            {
+                XmlElement relacionados = Nodo(doc, comprobante, ns, "CfdiRelacionados", "TipoRelacion", d.Relacionados.TipoRelacion);
+                foreach (var relacionado in d.Relacionados.CfdiRelacionado)
+                    Nodo(doc, relacionados, ns, "CfdiRelacionado", "UUID", relacionado.UUID);
+            }
             Nodo(doc, comprobante, ns, "Emisor", "Rfc", d.EmisorRfc, "Nombre", d.EmisorNombre, "RegimenFiscal", d.EmisorRegimen);
             Nodo(doc, comprobante, ns, "Receptor", "Rfc", d.ReceptorRfc, "Nombre", d.ReceptorNombre, "DomicilioFiscalReceptor", d.ReceptorCP,
                 "RegimenFiscalReceptor", d.ReceptorRegimen, "UsoCFDI", d.UsoCFDI);

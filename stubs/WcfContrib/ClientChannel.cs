@@ -2,7 +2,12 @@
 // the engine (001) calls: a client channel built from a named endpoint of the host program's
 // .config, over System.ServiceModel's ChannelFactory.
 using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
+using System.Threading;
 
 namespace WcfContrib.Client
 {
@@ -18,19 +23,21 @@ namespace WcfContrib.Client
     }
 
     /// <summary>
-    /// Base of a typed client: TClient is the derived client, TChannel the service contract.
+    /// Base of a typed client: TClient is the derived client, TChannel the service contract. The
+    /// clients of one endpoint share one open channel, so that each call does not leave a
+    /// connection behind.
     /// </summary>
-    public abstract class ClientChannel<TClient, TChannel> : IDisposable
+    public abstract class ClientChannel<TClient, TChannel>
         where TClient : ClientChannel<TClient, TChannel>
         where TChannel : class
     {
-        private readonly ChannelFactory<TChannel> factory;
+        private static readonly Dictionary<string, TChannel> Channels = new Dictionary<string, TChannel>();
+        private readonly string endpointConfigurationName;
         private readonly ChannelManageOptions options;
-        private TChannel channel;
 
         protected ClientChannel(string endpointConfigurationName, ChannelManageOptions options)
         {
-            this.factory = new ChannelFactory<TChannel>(endpointConfigurationName);
+            this.endpointConfigurationName = endpointConfigurationName;
             this.options = options;
         }
 
@@ -42,27 +49,57 @@ namespace WcfContrib.Client
         {
             get
             {
-                ICommunicationObject current = channel as ICommunicationObject;
-                bool faulted = current != null && current.State == CommunicationState.Faulted;
-                if (faulted && (options & (ChannelManageOptions.Faulted | ChannelManageOptions.CommunicationFaulted)) != 0)
+                lock (Channels)
                 {
-                    current.Abort();
-                    channel = null;
+                    TChannel channel;
+                    Channels.TryGetValue(endpointConfigurationName, out channel);
+                    ICommunicationObject current = channel as ICommunicationObject;
+                    bool faulted = current != null && current.State == CommunicationState.Faulted;
+                    if (faulted && (options & (ChannelManageOptions.Faulted | ChannelManageOptions.CommunicationFaulted)) != 0)
+                    {
+                        current.Abort();
+                        channel = null;
+                    }
+                    if (channel == null)
+                        Channels[endpointConfigurationName] = channel = new ChannelFactory<TChannel>(endpointConfigurationName).CreateChannel();
+                    return (TChannel)new SinContexto(channel).GetTransparentProxy();
                 }
-                if (channel == null)
-                    channel = factory.CreateChannel();
-                return channel;
             }
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Runs each call on the channel without the caller's SynchronizationContext: under Mono a
+        /// synchronous call made from a WinForms thread may otherwise wait for a reply that is
+        /// posted to that same, blocked, thread.
+        /// </summary>
+        private sealed class SinContexto : RealProxy
         {
-            ICommunicationObject current = channel as ICommunicationObject;
-            if (current != null)
+            private readonly TChannel inner;
+
+            public SinContexto(TChannel inner) : base(typeof(TChannel))
             {
-                if (current.State == CommunicationState.Faulted) current.Abort(); else current.Close();
+                this.inner = inner;
             }
-            factory.Abort();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                SynchronizationContext context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(null);
+                try
+                {
+                    object result = call.MethodBase.Invoke(inner, call.Args);
+                    return new ReturnMessage(result, call.Args, call.ArgCount, call.LogicalCallContext, call);
+                }
+                catch (TargetInvocationException e)
+                {
+                    return new ReturnMessage(e.InnerException, call);
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(context);
+                }
+            }
         }
     }
 }

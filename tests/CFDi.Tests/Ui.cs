@@ -21,8 +21,8 @@ namespace CFDi.Tests
         /// <summary>Texts of the message boxes shown, in order.</summary>
         internal readonly List<string> Messages = new List<string>();
 
-        /// <summary>Names of the buttons pressed on other forms ("btnAceptar" unless said otherwise).</summary>
-        internal Func<Form, string> Answer = form => "btnAceptar";
+        /// <summary>What is done with each other form: its Aceptar button is pressed unless said otherwise.</summary>
+        internal Action<Form> Answer = form => Press(form, "btnAceptar");
 
         /// <summary>Forms other than message boxes that were shown.</summary>
         internal readonly List<Form> Forms = new List<Form>();
@@ -48,10 +48,17 @@ namespace CFDi.Tests
                 else
                 {
                     Forms.Add(form);
-                    Control button = form.Controls.Find(Answer(form), true).FirstOrDefault();
-                    if (button != null) ((Button)button).PerformClick(); else form.Close();
+                    // Answered from the message loop, not from this tick: the answer may open a
+                    // message box of its own, which the next ticks must close.
+                    Form answered = form;
+                    form.BeginInvoke(new Action(() => Answer(answered)));
                 }
             }
+        }
+
+        internal static void Press(Form form, string button)
+        {
+            ((Button)form.Controls.Find(button, true).Single()).PerformClick();
         }
 
         public void Dispose()

@@ -273,11 +273,12 @@ namespace LorroRo
             DataTable dtCtrl;
             try
             {
-                dtCtrl = _helper.GetRecordSet("SELECT * FROM tblFacturaElectronica WHERE FOLIO_INTERNO = '" + Escape(folioInterno) + "';",
+                dtCtrl = _helper.GetRecordSet("SELECT * FROM tblFacturaElectronica WHERE FOLIO_INTERNO = '" + Escape(folioInterno) + "' AND TIPO_COMPROBANTE = " + strTipoComp + ";",
                                              PSDataSources.ConexionGlobal);
 
-                // An existing row for this folio is not replaced, whatever its type; only the
-                // later UPDATE changes it.
+                // An existing row for this folio and type is not replaced; only the later UPDATE
+                // changes it. A folio keeps one row per type, as its advance note (7) beside its
+                // invoice (1).
                 if (dtCtrl.Rows.Count == 0)
                 {
                     // Stamp columns are inserted empty and filled by the UPDATE once a
