@@ -123,3 +123,23 @@ INSERT INTO tblFacturasRen (FOLIO_FAC, COD1_ART, CAN_ART, PCIO_VEN, COD_UND, IMP
   ('FG00001', 'PS_CFDI33_GLOBAL_SAT', 1, 200, 'ACT', 16, 32, 1, 2, 200, 200, 'ACT', 'NV0008', '01010101');
 INSERT INTO tblNotasPorFactura VALUES ('NV0007', 'FG00001', 116), ('NV0008', 'FG00001', 232);
 INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA, COD_MON) VALUES ('NV0007', 'EF', 116, 1), ('NV0008', 'EF', 232, 1);
+
+-- Transfer TR00002 (CFDi 4.0 with Carta Porte): 100 screws from the warehouse movement TR00002, truck CAM01,
+-- operator PEMO800101AB2. TR00003 names a truck that is not registered.
+INSERT INTO tblCamiones VALUES ('CAM01', 'TPAF01', '0123456789', 'C2', 'NLE1234', '2020');
+INSERT INTO tblOperadores VALUES ('PEMO800101AB2', 'PT01', 'CALLE CINCO', '12', '', 'CENTRO', 'MONTERREY', 'MONTERREY', 'NLE', '64000', 'MEX');
+INSERT INTO tblGralAlmacen VALUES ('TR00002', 'TR00002'), ('TR00003', 'TR00003');
+INSERT INTO tblRenAlmacen VALUES ('TR00002', 'A001', 'PZA', 100), ('TR00003', 'A001', 'PZA', 5);
+INSERT INTO tblTraslados VALUES
+  ('TR00002', 'AL', 'CAM01', 230.5, 12.5, 'KGM',
+   '<Ubicaciones><Origen IdOrigen="OR000001" RFCRemitente="AAA010101AAA" NombreRemitente="EMPRESA DE PRUEBA SA DE CV" FechaHoraSalida="2026-12-14T08:00:00"><Domicilio Calle="AV. CONSTITUCION" NumeroExterior="100" NumeroInterior="" Colonia="0001" DescColonia="CENTRO" Localidad="07" DescLocalidad="MONTERREY" Municipio="039" DescMunicipio="MONTERREY" Estado="NLE" DescEstado="NUEVO LEON" CodigoPostal="64000" /></Origen></Ubicaciones>',
+   '<Ubicaciones><Destino IdDestino="DE000001" RFCDestinatario="AAA010101AAA" NombreDestinatario="EMPRESA DE PRUEBA SA DE CV" FechaHoraProgllegada="2026-12-14T12:00:00"><Domicilio Calle="BLVD. DIAZ ORDAZ" NumeroExterior="500" NumeroInterior="" Colonia="0102" DescColonia="SANTA MARIA" Localidad="04" DescLocalidad="SALTILLO" Municipio="030" DescMunicipio="SALTILLO" Estado="COA" DescEstado="COAHUILA" CodigoPostal="25000" /></Destino></Ubicaciones>',
+   '<Mercancías><Mercancia BienesTransp="31161500" Descripcion="TORNILLO HEXAGONAL 1/4" Cantidad="100" ClaveUnidad="H87" Unidad="PZA" PesoEnKg="12.5" Pedimento="" /></Mercancías>',
+   '<Seguros><Seguros AseguraRespCivil="SEGUROS DEL NORTE SA" PolizaRespCivil="RC-2026-0001" AseguraMedAmbiente="" PolizaMedAmbiente="" AseguraCarga="" PolizaCarga="" /></Seguros>',
+   '<FiguraTransporte><TiposFigura TipoFigura="01" RFCFigura="PEMO800101AB2" NumLicencia="LIC-123456" NombreFigura="PEDRO MORALES" ResidenciaFiscalFigura="" /></FiguraTransporte>'),
+  ('TR00003', 'AL', 'CAM99', 10, 0.6, 'KGM',
+   '<Ubicaciones><Origen IdOrigen="OR000001" RFCRemitente="AAA010101AAA" NombreRemitente="EMPRESA DE PRUEBA SA DE CV" FechaHoraSalida="2026-12-14T08:00:00"><Domicilio Calle="AV. CONSTITUCION" NumeroExterior="100" NumeroInterior="" Colonia="0001" DescColonia="CENTRO" Localidad="07" DescLocalidad="MONTERREY" Municipio="039" DescMunicipio="MONTERREY" Estado="NLE" DescEstado="NUEVO LEON" CodigoPostal="64000" /></Origen></Ubicaciones>',
+   '<Ubicaciones><Destino IdDestino="DE000001" RFCDestinatario="AAA010101AAA" NombreDestinatario="EMPRESA DE PRUEBA SA DE CV" FechaHoraProgllegada="2026-12-14T12:00:00"><Domicilio Calle="BLVD. DIAZ ORDAZ" NumeroExterior="500" NumeroInterior="" Colonia="0102" DescColonia="SANTA MARIA" Localidad="04" DescLocalidad="SALTILLO" Municipio="030" DescMunicipio="SALTILLO" Estado="COA" DescEstado="COAHUILA" CodigoPostal="25000" /></Destino></Ubicaciones>',
+   '<Mercancías><Mercancia BienesTransp="31161500" Descripcion="TORNILLO HEXAGONAL 1/4" Cantidad="5" ClaveUnidad="H87" Unidad="PZA" PesoEnKg="0.6" Pedimento="" /></Mercancías>',
+   '<Seguros><Seguros AseguraRespCivil="SEGUROS DEL NORTE SA" PolizaRespCivil="RC-2026-0001" AseguraMedAmbiente="" PolizaMedAmbiente="" AseguraCarga="" PolizaCarga="" /></Seguros>',
+   '<FiguraTransporte><TiposFigura TipoFigura="01" RFCFigura="PEMO800101AB2" NumLicencia="LIC-123456" NombreFigura="PEDRO MORALES" ResidenciaFiscalFigura="" /></FiguraTransporte>');

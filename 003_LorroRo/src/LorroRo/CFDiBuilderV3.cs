@@ -108,7 +108,8 @@ namespace LorroRo
 
         /// <summary>
         /// Builds and validates a request, then pre-invoices, previews, seals, stamps and stores it
-        /// and writes its QR image. A request that can't be built or validated is left pending.
+        /// and writes its QR image. A request that can't be built (the reason is shown) or
+        /// validated is left pending.
         /// </summary>
         private bool Timbrar(string folio, string tipoDocto, string emails, bool validarTotales, bool autoTimbrar, Func<CFDiRequestV3> construir)
         {
@@ -134,6 +135,7 @@ namespace LorroRo
             catch (Exception ex)
             {
                 strErrorMessage = ex.Message;
+                MessageBox.Show(ex.Message, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 Repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, ex.Message);
                 return null;
             }

@@ -269,7 +269,8 @@ namespace LorroRo
             List<string> notasDeVenta = new List<string>();
             reqV3.NotaDeVentas = notasDeVenta;
 
-            reqV3.FormaDePagoFactura = "";
+            // A transfer has no payment form: it is left out, as FormaPago and MetodoDePago below.
+            reqV3.FormaDePagoFactura = null;
             // With tblFacturasServ rows present, the method defaults to PUE and becomes PPD when
             // the joined COD_PAG is 0. The folio filter sits in the join condition. Rows[0] throws
             // if the join returns no row.
