@@ -15,7 +15,7 @@ lpstat -p TICKET >/dev/null 2>&1 || lpadmin -p TICKET -v cups-pdf:/ -E -m lsb/us
 export ODBCINI=$B/odbc.ini MONO_IOMAP=all
 trap 'kill "$(cat "$B/mariadb/mysqld.pid")" 2>/dev/null || true' EXIT
 # xunit runs in the tests' folder; the jobs log to C:\temp there, as on the till (MONO_IOMAP maps the backslashes).
-mkdir -p "tests/CFDi.Tests/bin/Release/net48/C:/temp"
+mkdir -p "tests/CFDi.Tests/bin/Release/net48/C:/temp/PSFTWService"
 
 PKG=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //; s:/*$::')
 rm -f "$B/test-results.xml"

@@ -143,3 +143,13 @@ INSERT INTO tblTraslados VALUES
    '<Mercancías><Mercancia BienesTransp="31161500" Descripcion="TORNILLO HEXAGONAL 1/4" Cantidad="5" ClaveUnidad="H87" Unidad="PZA" PesoEnKg="0.6" Pedimento="" /></Mercancías>',
    '<Seguros><Seguros AseguraRespCivil="SEGUROS DEL NORTE SA" PolizaRespCivil="RC-2026-0001" AseguraMedAmbiente="" PolizaMedAmbiente="" AseguraCarga="" PolizaCarga="" /></Seguros>',
    '<FiguraTransporte><TiposFigura TipoFigura="01" RFCFigura="PEMO800101AB2" NumLicencia="LIC-123456" NombreFigura="PEDRO MORALES" ResidenciaFiscalFigura="" /></FiguraTransporte>');
+
+-- Web invoicing: tickets NV0101 and NV0102, paid and open (STS_DOC 2), not yet uploaded (FACTWEB_STS 0). NV0103 waits in
+-- the web-invoicing log to be saved (TIPO_OPE 1), as does the issuer's data (TIPO_OPE 5).
+INSERT INTO tblGralVentas (REF_DOC, FEC_DOC, FEC_REG, HORA_REG, COD_CLI, SUB_DOC, IVA_DOC, TOT_DOC, STS_DOC, FACTWEB_STS) VALUES
+  ('NV0101', CURDATE(), CURDATE(), '12:00:00', 'PUBLIC', 100, 16, 116, 2, 0), ('NV0102', CURDATE(), CURDATE(), '12:30:00', 'PUBLIC', 500, 80, 580, 2, 0),
+  ('NV0103', CURDATE(), CURDATE(), '13:00:00', 'PUBLIC', 200, 32, 232, 2, 1);
+INSERT INTO tblRenVentas (REF_DOC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN, IMP1_ART, IMP1_REG, COD1_IMP, IMP_SINDESC) VALUES
+  ('NV0101', 1, 'A001', 'PZA', 10, 10, 16, 16, 1, 100), ('NV0102', 1, 'A002', 'SRV', 1, 500, 16, 80, 1, 500), ('NV0103', 1, 'A001', 'PZA', 20, 10, 16, 32, 1, 200);
+INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA, COD_MON) VALUES ('NV0101', 'EF', 116, 1), ('NV0102', 'TC', 580, 1), ('NV0103', 'EF', 232, 1);
+INSERT INTO tblBitacoraFactWeb VALUES ('NV0103', 1, 'NV0103', CURDATE() + INTERVAL 13 HOUR, 'SIST', 1, '01', 0), ('', 5, '', CURDATE() + INTERVAL 14 HOUR, 'SIST', 1, '01', 0);

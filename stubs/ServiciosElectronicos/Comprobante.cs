@@ -21,7 +21,8 @@ namespace ServiciosElectronicos
 
         internal sealed class Partida
         {
-            public string ClaveProdServ, ClaveUnidad, Unidad, Descripcion, ObjetoImp;
+            public string Clave, ClaveProdServ, ClaveUnidad, Unidad, Descripcion, ObjetoImp;
+            public List<ImpuestoConcepto> Impuestos = new List<ImpuestoConcepto>();
             public decimal Cantidad, ValorUnitario, Importe, Descuento;
         }
 
@@ -57,7 +58,7 @@ namespace ServiciosElectronicos
             c.Emisor(r.Emisor);
             c.Receptor(r.Receptor, null);
             foreach (Concepto p in r.Conceptos ?? new List<Concepto>())
-                c.Conceptos.Add(new Partida { ClaveProdServ = p.Clave, Unidad = p.Unidad, Descripcion = p.Descripcion, Cantidad = p.Cantidad, ValorUnitario = p.ValorUnitario, Importe = p.Importe, Descuento = p.Descuento });
+                c.Conceptos.Add(new Partida { Clave = p.Clave, ClaveProdServ = p.Clave, Unidad = p.Unidad, Descripcion = p.Descripcion, Cantidad = p.Cantidad, ValorUnitario = p.ValorUnitario, Importe = p.Importe, Descuento = p.Descuento });
             if (v2 != null && v2.Complemento != null) c.Complementos.AddRange(v2.Complemento.Complementos);
             return c;
         }
@@ -107,7 +108,8 @@ namespace ServiciosElectronicos
 
         private static Partida Partida33(ConceptoV33 p)
         {
-            return new Partida { ClaveProdServ = p.ClaveProdServ, ClaveUnidad = p.ClaveDeUnidad, Unidad = p.Unidad, Descripcion = p.Descripcion, Cantidad = p.Cantidad, ValorUnitario = p.ValorUnitario, Importe = p.Importe, Descuento = p.Descuento };
+            return new Partida { Clave = p.Clave, ClaveProdServ = p.ClaveProdServ, ClaveUnidad = p.ClaveDeUnidad, Unidad = p.Unidad, Descripcion = p.Descripcion, Cantidad = p.Cantidad,
+                ValorUnitario = p.ValorUnitario, Importe = p.Importe, Descuento = p.Descuento, Impuestos = p.Impuestos ?? new List<ImpuestoConcepto>() };
         }
 
         private void Emisor(Emisor e)

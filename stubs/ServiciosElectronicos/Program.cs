@@ -1,8 +1,13 @@
-// Stand-in for the stamping provider's remote service (IServicioElectronicos), which can't be had
-// here. A console program that hosts it on 127.0.0.1 with BasicHttpBinding, at the addresses of
-// its own .config, and answers every action the engine (001) sends from what it issued while it
-// runs (kept in memory): pre-invoices, stamped CFDIs with their PDF, cancellations, status queries
-// and the receiver's cancellation requests. Licence activation always refuses.
+// Stand-in for the stamping provider's remote services, which can't be had here. A console program
+// that hosts them on 127.0.0.1 with BasicHttpBinding, at the addresses of its own .config, and
+// answers from what it issued while it runs (kept in memory):
+// - IServicioElectronicos, every action the engine (001) sends: pre-invoices, stamped CFDIs with
+//   their PDF, cancellations, status queries and the receiver's cancellation requests. Licence
+//   activation always refuses.
+// - IPSServicioCFDi, the web-invoicing service of LorroRo's FacturacionWeb: the tickets each
+//   branch uploads, the issuer's data and the invoicing of a ticket on the web portal.
+// Run with "facturar user password rfc folio key customerRfc customerName usoCFDI" it is instead
+// the web portal's client: it invoices that ticket on the running stand-in and prints the reply.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -16,6 +21,12 @@ namespace ServiciosElectronicos
     {
         public static void Main(string[] args)
         {
+            if (args.Length == 9 && args[0] == "facturar")
+            {
+                IFacturacionWeb portal = new ChannelFactory<IFacturacionWeb>(Binding(), Ajuste("FacturacionWeb")).CreateChannel();
+                Console.WriteLine(portal.FW_FacturarTicket(args[1], args[2], args[3], args[4], args[5], args[6], args[7], args[8]));
+                return;
+            }
             foreach (ServiceHost host in Abrir())
                 foreach (var endpoint in host.Description.Endpoints)
                     Console.WriteLine("Escuchando en " + endpoint.Address.Uri);
@@ -33,6 +44,10 @@ namespace ServiciosElectronicos
                 host.AddServiceEndpoint(typeof(IServicioElectronicos), Binding(), direccion);
             host.Open();
             hosts.Add(host);
+            var web = new ServiceHost(typeof(ServicioFacturacionWeb));
+            web.AddServiceEndpoint(typeof(IFacturacionWeb), Binding(), Ajuste("FacturacionWeb"));
+            web.Open();
+            hosts.Add(web);
             return hosts;
         }
 
@@ -55,13 +70,10 @@ namespace ServiciosElectronicos
         }
 
         /// <summary>
-        /// True when the user is listed in the .config with that password (sent in Base64).
+        /// True when the user is listed in the .config with that password.
         /// </summary>
-        internal static bool UsuarioValido(string usuario, string passwordBase64)
+        internal static bool UsuarioValido(string usuario, string password)
         {
-            string password;
-            try { password = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(passwordBase64 ?? string.Empty)); }
-            catch (FormatException) { return false; }
             foreach (string par in Ajuste("Usuarios").Split(';'))
                 if (par == usuario + ":" + password)
                     return true;

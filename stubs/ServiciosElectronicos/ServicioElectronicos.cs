@@ -20,8 +20,8 @@ namespace ServiciosElectronicos
     public class ServicioElectronicos : IServicioElectronicos
     {
         private const string NsTfd = "http://www.sat.gob.mx/TimbreFiscalDigital";
-        private static readonly object Candado = new object();
-        private static readonly Dictionary<string, Comprobante> Prefacturas = new Dictionary<string, Comprobante>();
+        internal static readonly object Candado = new object();
+        internal static readonly Dictionary<string, Comprobante> Prefacturas = new Dictionary<string, Comprobante>();
         private static readonly Dictionary<Guid, Emitido> Emitidos = new Dictionary<Guid, Emitido>();
         private static readonly RSACryptoServiceProvider LlaveSat = new RSACryptoServiceProvider(2048);
 
@@ -46,7 +46,10 @@ namespace ServiciosElectronicos
             OperationHeader h = request.DataOperation;
             if (h == null)
                 return Responder(Error("CFDI-400", "La petición no tiene encabezado"));
-            if (!Program.UsuarioValido(h.UserName, h.PasswordEncoded))
+            string password;
+            try { password = Encoding.UTF8.GetString(Convert.FromBase64String(h.PasswordEncoded ?? string.Empty)); }
+            catch (FormatException) { password = null; }
+            if (!Program.UsuarioValido(h.UserName, password))
                 return Responder(Error("CFDI-401", "Usuario o contraseña incorrectos"));
             lock (Candado)
             {
@@ -114,24 +117,43 @@ namespace ServiciosElectronicos
             Comprobante datos;
             if (request.ComprobanteId == null || !Prefacturas.TryGetValue(request.ComprobanteId, out datos))
                 return Error("CFDI-404", "No existe la prefactura " + request.ComprobanteId);
+            string error;
+            CFDiTimbradoResponse timbrado = Emitir(datos, request.FolioFactura ?? datos.Folio, request.SelloDigital, request.CertificadoDigital, out error);
+            if (timbrado == null)
+                return Error(error.Substring(0, error.IndexOf(' ')), error.Substring(error.IndexOf(' ') + 1));
+            Prefacturas.Remove(request.ComprobanteId);
+            return timbrado;
+        }
+
+        /// <summary>
+        /// Stamps a pre-invoice sealed by its issuer: checks the certificate and the seal, then
+        /// keeps the stamped CFDI. Null, with the error ("code message"), when they don't hold.
+        /// </summary>
+        internal static CFDiTimbradoResponse Emitir(Comprobante datos, string folio, string sello, string certificadoB64, out string error)
+        {
             X509Certificate2 certificado;
-            try { certificado = new X509Certificate2(Convert.FromBase64String(request.CertificadoDigital)); }
-            catch (Exception) { return Error("CFDI33105", "El certificado no es válido"); }
+            error = null;
+            try { certificado = new X509Certificate2(Convert.FromBase64String(certificadoB64)); }
+            catch (Exception) { error = "CFDI33105 El certificado no es válido"; return null; }
             if (certificado.NotAfter < DateTime.Now)
-                return Error("CFDI33104", "El certificado no está vigente");
-            string cadena = datos.CadenaOriginal();
-            if (!SelloValido(certificado, cadena, request.SelloDigital))
-                return Error("CFDI33102", "El sello no corresponde a la cadena original y al certificado");
+            {
+                error = "CFDI33104 El certificado no está vigente";
+                return null;
+            }
+            if (!SelloValido(certificado, datos.CadenaOriginal(), sello))
+            {
+                error = "CFDI33102 El sello no corresponde a la cadena original y al certificado";
+                return null;
+            }
 
             var emitido = new Emitido { Uuid = Guid.NewGuid(), Datos = datos };
             emitido.EsCancelable = datos.Total <= 1000 || datos.TipoDeComprobante != "I" ? "Cancelable sin aceptación" : "Cancelable con aceptación";
             DateTime fechaTimbrado = DateTime.Now;
-            XmlElement factura = Factura(datos, request, emitido.Uuid, fechaTimbrado, certificado);
+            XmlElement factura = Factura(datos, folio, sello, certificadoB64, emitido.Uuid, fechaTimbrado, certificado);
             emitido.Xml = factura.OuterXml;
-            emitido.Pdf = Pdf.Documento(Lineas("FACTURA " + datos.Serie + (request.FolioFactura ?? datos.Folio), datos)
+            emitido.Pdf = Pdf.Documento(Lineas("FACTURA " + datos.Serie + folio, datos)
                 .Concat(new[] { "Folio fiscal (UUID): " + emitido.Uuid.ToString().ToUpper(), "Fecha de timbrado: " + fechaTimbrado.ToString("s") }));
             Emitidos[emitido.Uuid] = emitido;
-            Prefacturas.Remove(request.ComprobanteId);
             return new CFDiTimbradoResponse { Factura = factura, FechaFactura = fechaTimbrado, UUID = emitido.Uuid.ToString().ToUpper(), VersionImpresa = emitido.Pdf };
         }
 
@@ -164,13 +186,13 @@ namespace ServiciosElectronicos
         /// The stamped cfdi:Comprobante: the pre-invoice's data, the issuer's seal and
         /// certificate, its complements and the TimbreFiscalDigital.
         /// </summary>
-        private static XmlElement Factura(Comprobante d, CFDiTimbradoRequest r, Guid uuid, DateTime fechaTimbrado, X509Certificate2 certificado)
+        private static XmlElement Factura(Comprobante d, string folio, string sello, string certificadoB64, Guid uuid, DateTime fechaTimbrado, X509Certificate2 certificado)
         {
             string ns = d.Version == "4.0" ? "http://www.sat.gob.mx/cfd/4" : "http://www.sat.gob.mx/cfd/3";
             var doc = new XmlDocument();
-            XmlElement comprobante = Nodo(doc, doc, ns, "Comprobante", "Version", d.Version, "Serie", d.Serie, "Folio", r.FolioFactura ?? d.Folio,
-                "Fecha", d.Fecha.ToString("yyyy-MM-ddTHH:mm:ss"), "Sello", r.SelloDigital, "FormaPago", d.FormaPago, "NoCertificado", NoCertificado(certificado),
-                "Certificado", r.CertificadoDigital, "CondicionesDePago", d.CondicionesDePago, "SubTotal", Comprobante.Importe(d.SubTotal),
+            XmlElement comprobante = Nodo(doc, doc, ns, "Comprobante", "Version", d.Version, "Serie", d.Serie, "Folio", folio,
+                "Fecha", d.Fecha.ToString("yyyy-MM-ddTHH:mm:ss"), "Sello", sello, "FormaPago", d.FormaPago, "NoCertificado", NoCertificado(certificado),
+                "Certificado", certificadoB64, "CondicionesDePago", d.CondicionesDePago, "SubTotal", Comprobante.Importe(d.SubTotal),
                 "Descuento", d.Descuento > 0 ? Comprobante.Importe(d.Descuento) : null, "Moneda", d.Moneda, "Total", Comprobante.Importe(d.Total),
                 "TipoDeComprobante", d.TipoDeComprobante, "MetodoPago", d.MetodoPago, "LugarExpedicion", d.LugarExpedicion);
             if (d.Relacionados != null && d.Relacionados.CfdiRelacionado != null)
@@ -184,9 +206,22 @@ namespace ServiciosElectronicos
                 "RegimenFiscalReceptor", d.ReceptorRegimen, "UsoCFDI", d.UsoCFDI);
             XmlElement conceptos = Nodo(doc, comprobante, ns, "Conceptos");
             foreach (var p in d.Conceptos)
-                Nodo(doc, conceptos, ns, "Concepto", "ClaveProdServ", p.ClaveProdServ, "Cantidad", Comprobante.Importe(p.Cantidad), "ClaveUnidad", p.ClaveUnidad,
-                    "Unidad", p.Unidad, "Descripcion", p.Descripcion, "ValorUnitario", Comprobante.Importe(p.ValorUnitario), "Importe", Comprobante.Importe(p.Importe),
-                    "Descuento", p.Descuento > 0 ? Comprobante.Importe(p.Descuento) : null, "ObjetoImp", p.ObjetoImp);
+            {
+                XmlElement concepto = Nodo(doc, conceptos, ns, "Concepto", "ClaveProdServ", p.ClaveProdServ, "NoIdentificacion", p.Clave, "Cantidad", Comprobante.Importe(p.Cantidad),
+                    "ClaveUnidad", p.ClaveUnidad, "Unidad", p.Unidad, "Descripcion", p.Descripcion, "ValorUnitario", Comprobante.Importe(p.ValorUnitario),
+                    "Importe", Comprobante.Importe(p.Importe), "Descuento", p.Descuento > 0 ? Comprobante.Importe(p.Descuento) : null, "ObjetoImp", p.ObjetoImp);
+                if (p.Impuestos.Count > 0)
+                {
+                    XmlElement impuestos = Nodo(doc, concepto, ns, "Impuestos");
+                    foreach (var grupo in p.Impuestos.GroupBy(i => i.Tipo == TipoImpuestos.Retenciones))
+                    {
+                        XmlElement lista = Nodo(doc, impuestos, ns, grupo.Key ? "Retenciones" : "Traslados");
+                        foreach (ImpuestoConcepto i in grupo)
+                            Nodo(doc, lista, ns, grupo.Key ? "Retencion" : "Traslado", "Base", Comprobante.Importe(i.Base), "Impuesto", i.ClaveImpuesto,
+                                "TipoFactor", i.TipoFactor, "TasaOCuota", i.Tasa.ToString("0.000000", CultureInfo.InvariantCulture), "Importe", Comprobante.Importe(i.Importe));
+                    }
+                }
+            }
             if (d.TotalTrasladados > 0)
                 Nodo(doc, comprobante, ns, "Impuestos", "TotalImpuestosTrasladados", Comprobante.Importe(d.TotalTrasladados));
             XmlElement complemento = Nodo(doc, comprobante, ns, "Complemento");
@@ -194,10 +229,10 @@ namespace ServiciosElectronicos
                 complemento.AppendChild(doc.ImportNode(Serializar(c), true));
 
             string noCertificadoSat = Program.Ajuste("NoCertificadoSAT");
-            string cadenaTimbre = "||1.1|" + uuid.ToString().ToUpper() + "|" + fechaTimbrado.ToString("yyyy-MM-ddTHH:mm:ss") + "|" + r.SelloDigital + "|" + noCertificadoSat + "||";
+            string cadenaTimbre = "||1.1|" + uuid.ToString().ToUpper() + "|" + fechaTimbrado.ToString("yyyy-MM-ddTHH:mm:ss") + "|" + sello + "|" + noCertificadoSat + "||";
             string selloSat = Convert.ToBase64String(LlaveSat.SignData(Encoding.UTF8.GetBytes(cadenaTimbre), CryptoConfig.MapNameToOID("SHA256")));
             XmlElement tfd = Nodo(doc, complemento, NsTfd, "TimbreFiscalDigital", "Version", "1.1", "UUID", uuid.ToString().ToUpper(),
-                "FechaTimbrado", fechaTimbrado.ToString("yyyy-MM-ddTHH:mm:ss"), "RfcProvCertif", Program.Ajuste("RfcProvCertif"), "SelloCFD", r.SelloDigital,
+                "FechaTimbrado", fechaTimbrado.ToString("yyyy-MM-ddTHH:mm:ss"), "RfcProvCertif", Program.Ajuste("RfcProvCertif"), "SelloCFD", sello,
                 "NoCertificadoSAT", noCertificadoSat, "SelloSAT", selloSat);
             tfd.Prefix = "tfd";
             return comprobante;
