@@ -153,3 +153,7 @@ INSERT INTO tblRenVentas (REF_DOC, NUM_MOV, COD1_ART, COD_UND, CAN_ART, PCIO_VEN
   ('NV0101', 1, 'A001', 'PZA', 10, 10, 16, 16, 1, 100), ('NV0102', 1, 'A002', 'SRV', 1, 500, 16, 80, 1, 500), ('NV0103', 1, 'A001', 'PZA', 20, 10, 16, 32, 1, 200);
 INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA, COD_MON) VALUES ('NV0101', 'EF', 116, 1), ('NV0102', 'TC', 580, 1), ('NV0103', 'EF', 232, 1);
 INSERT INTO tblBitacoraFactWeb VALUES ('NV0103', 1, 'NV0103', CURDATE() + INTERVAL 13 HOUR, 'SIST', 1, '01', 0), ('', 5, '', CURDATE() + INTERVAL 14 HOUR, 'SIST', 1, '01', 0);
+
+-- SAT catalog c_RegistroISTMO (Carta Porte 3.0): the development poles of the Interoceanic Corridor of the Isthmus of Tehuantepec.
+INSERT INTO tblCatRegistroISTMO VALUES ('01', 'Coatzacoalcos I'), ('02', 'Coatzacoalcos II'), ('03', 'Texistepec'), ('04', 'San Juan Evangelista'),
+  ('05', 'Salina Cruz'), ('06', 'San Blas Atempa');

@@ -27,6 +27,11 @@ namespace CFDi.Tests
         /// <summary>Forms other than message boxes that were shown.</summary>
         internal readonly List<Form> Forms = new List<Form>();
 
+        // The windows a job opens install WinForms' SynchronizationContext on the thread. Under Mono
+        // a later synchronous WCF call may post its reply to it and wait for itself: Dispose puts
+        // back the context the thread had.
+        private readonly System.Threading.SynchronizationContext context = System.Threading.SynchronizationContext.Current;
+
         internal Ui()
         {
             timer.Tick += (s, e) => Close();
@@ -65,6 +70,7 @@ namespace CFDi.Tests
         {
             timer.Stop();
             timer.Dispose();
+            System.Threading.SynchronizationContext.SetSynchronizationContext(context);
         }
     }
 }

@@ -16,6 +16,7 @@ namespace CFDi.Tests
 
         public WelreTorWebTests()
         {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             Db.Reset();
             StandIn.Start();
             welreTor = new WelreTor(Db.Dsn, "");
