@@ -96,7 +96,7 @@ namespace LorroRo
         public override bool GenerarNomina(string strPersona, string strPeriodo, string strEmails)
         {
             string folio = strPersona + "-" + strPeriodo;
-            CFDiRequestV3 request = Construir(folio, "05", strEmails, true, () => GeneraNomina_PACIFIC(strPersona, strPeriodo, strEmails, folio));
+            CFDiRequestV3 request = Construir(folio, "05", strEmails, () => GeneraNomina_PACIFIC(strPersona, strPeriodo, strEmails, folio), r => _cfDiValidatorV3.Execute(r, true), ref strErrorMessage);
             if (request == null)
                 return false;
             CFDiBuilderResponse respuesta = Prefacturar(request, folio, "05", strEmails,
@@ -113,7 +113,7 @@ namespace LorroRo
         /// </summary>
         private bool Timbrar(string folio, string tipoDocto, string emails, bool validarTotales, bool autoTimbrar, Func<CFDiRequestV3> construir)
         {
-            CFDiRequestV3 request = Construir(folio, tipoDocto, emails, validarTotales, construir);
+            CFDiRequestV3 request = Construir(folio, tipoDocto, emails, construir, r => _cfDiValidatorV3.Execute(r, validarTotales), ref strErrorMessage);
             if (request == null)
                 return false;
             CFDiBuilderResponse respuesta = Prefacturar(request, folio, tipoDocto, emails,
@@ -123,28 +123,6 @@ namespace LorroRo
             strRespuestaXML = respuesta.XmlResponse;
             strErrorMessage = respuesta.ErrorMessage;
             return respuesta.ProcesoExitoso;
-        }
-
-        private CFDiRequestV3 Construir(string folio, string tipoDocto, string emails, bool validarTotales, Func<CFDiRequestV3> construir)
-        {
-            CFDiRequestV3 request;
-            try
-            {
-                request = construir();
-            }
-            catch (Exception ex)
-            {
-                strErrorMessage = ex.Message;
-                MessageBox.Show(ex.Message, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                Repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, ex.Message);
-                return null;
-            }
-            if (request == null || !_cfDiValidatorV3.Execute(request, validarTotales))
-            {
-                Repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, string.Empty);
-                return null;
-            }
-            return request;
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace LorroRo
         public override bool GenerarNomina(string strPersona, string strPeriodo, string strEmails)
         {
             string folio = strPersona + "-" + strPeriodo;
-            CFDiRequestV4 request = Construir(folio, "05", strEmails, true, () => GeneraNomina_PACIFIC(strPersona, strPeriodo, strEmails, folio));
+            CFDiRequestV4 request = Construir(folio, "05", strEmails, () => GeneraNomina_PACIFIC(strPersona, strPeriodo, strEmails, folio), r => _cfDiValidatorV4.Execute(r, true), ref strErrorMessage);
             if (request == null)
                 return false;
             CFDiBuilderResponse respuesta = Prefacturar(request, folio, "05", strEmails,
@@ -74,7 +74,7 @@ namespace LorroRo
         /// </summary>
         private bool Timbrar(string folio, string tipoDocto, string emails, bool validarTotales, Func<CFDiRequestV4> construir)
         {
-            CFDiRequestV4 request = Construir(folio, tipoDocto, emails, validarTotales, construir);
+            CFDiRequestV4 request = Construir(folio, tipoDocto, emails, construir, r => _cfDiValidatorV4.Execute(r, validarTotales), ref strErrorMessage);
             if (request == null)
                 return false;
             CFDiBuilderResponse respuesta = Prefacturar(request, folio, tipoDocto, emails,
@@ -84,28 +84,6 @@ namespace LorroRo
             strRespuestaXML = respuesta.XmlResponse;
             strErrorMessage = respuesta.ErrorMessage;
             return respuesta.ProcesoExitoso;
-        }
-
-        private CFDiRequestV4 Construir(string folio, string tipoDocto, string emails, bool validarTotales, Func<CFDiRequestV4> construir)
-        {
-            CFDiRequestV4 request;
-            try
-            {
-                request = construir();
-            }
-            catch (Exception ex)
-            {
-                strErrorMessage = ex.Message;
-                MessageBox.Show(ex.Message, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                Repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, ex.Message);
-                return null;
-            }
-            if (request == null || !_cfDiValidatorV4.Execute(request, validarTotales))
-            {
-                Repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, string.Empty);
-                return null;
-            }
-            return request;
         }
     }
 }

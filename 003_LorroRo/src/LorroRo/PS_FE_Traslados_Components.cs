@@ -731,6 +731,32 @@ namespace LorroRo
 
 
         /// <summary>
+        /// Builds a request and validates it. A request that can't be built (the reason is shown
+        /// and given back in error) or that valida refuses is left pending, and null comes back.
+        /// </summary>
+        protected T Construir<T>(String folio, String tipoDocto, String emails, Func<T> construir, Func<T, bool> valida, ref String error) where T : class
+        {
+            T request;
+            try
+            {
+                request = construir();
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                MessageBox.Show(ex.Message, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                _repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, ex.Message);
+                return null;
+            }
+            if (request == null || !valida(request))
+            {
+                _repository.GuardaEntblFEPendientes(folio, tipoDocto, emails, string.Empty);
+                return null;
+            }
+            return request;
+        }
+
+        /// <summary>
         /// Has the engine make the pre-invoice of a validated request (CFDi 3.3 or 4.0) with the
         /// cached credentials and hands it to mostrar, which previews, seals, stamps and stores
         /// it. An error of the service is shown and the document is left pending with it.
