@@ -117,32 +117,32 @@ namespace ServiciosElectronicos
             Comprobante datos;
             if (request.ComprobanteId == null || !Prefacturas.TryGetValue(request.ComprobanteId, out datos))
                 return Error("CFDI-404", "No existe la prefactura " + request.ComprobanteId);
-            string error;
+            ErrorResponse error;
             CFDiTimbradoResponse timbrado = Emitir(datos, request.FolioFactura ?? datos.Folio, request.SelloDigital, request.CertificadoDigital, out error);
             if (timbrado == null)
-                return Error(error.Substring(0, error.IndexOf(' ')), error.Substring(error.IndexOf(' ') + 1));
+                return error;
             Prefacturas.Remove(request.ComprobanteId);
             return timbrado;
         }
 
         /// <summary>
         /// Stamps a pre-invoice sealed by its issuer: checks the certificate and the seal, then
-        /// keeps the stamped CFDI. Null, with the error ("code message"), when they don't hold.
+        /// keeps the stamped CFDI. Null, with the error, when they don't hold.
         /// </summary>
-        internal static CFDiTimbradoResponse Emitir(Comprobante datos, string folio, string sello, string certificadoB64, out string error)
+        internal static CFDiTimbradoResponse Emitir(Comprobante datos, string folio, string sello, string certificadoB64, out ErrorResponse error)
         {
             X509Certificate2 certificado;
             error = null;
             try { certificado = new X509Certificate2(Convert.FromBase64String(certificadoB64)); }
-            catch (Exception) { error = "CFDI33105 El certificado no es válido"; return null; }
+            catch (Exception) { error = Error("CFDI33105", "El certificado no es válido"); return null; }
             if (certificado.NotAfter < DateTime.Now)
             {
-                error = "CFDI33104 El certificado no está vigente";
+                error = Error("CFDI33104", "El certificado no está vigente");
                 return null;
             }
             if (!SelloValido(certificado, datos.CadenaOriginal(), sello))
             {
-                error = "CFDI33102 El sello no corresponde a la cadena original y al certificado";
+                error = Error("CFDI33102", "El sello no corresponde a la cadena original y al certificado");
                 return null;
             }
 

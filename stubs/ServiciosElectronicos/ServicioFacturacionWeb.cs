@@ -5,6 +5,7 @@ using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
 using FenveRex.Crypto;
+using LansaNix.Framework.CFDi.Business.Entity.Contract;
 
 namespace ServiciosElectronicos
 {
@@ -291,14 +292,15 @@ namespace ServiciosElectronicos
                 datos.UsoCFDI = usoCFDI;
                 var llave = new PKCS8();
                 llave.SetParams(new Utils().ProcessPassword(emisor[2], true, true), Convert.FromBase64String(emisor[1]));
-                string sello = Convert.ToBase64String(llave.DERPkcs8().SignData(Encoding.UTF8.GetBytes(datos.CadenaOriginal()), CryptoConfig.MapNameToOID("SHA256")));
-                string error;
+                string cadena = datos.CadenaOriginal();
+                string sello = Convert.ToBase64String(llave.DERPkcs8().SignData(Encoding.UTF8.GetBytes(cadena), CryptoConfig.MapNameToOID("SHA256")));
+                ErrorResponse error;
                 var timbrado = ServicioElectronicos.Emitir(datos, SiguienteFolio(rfc, true), sello, emisor[0], out error);
                 if (timbrado == null)
-                    return Json(false, error);
+                    return Json(false, error.ErrorID + " " + error.Mensaje);
                 ServicioElectronicos.Prefacturas.Remove(t.ComprobanteID);
                 t.Xml = timbrado.Factura.OuterXml;
-                t.CadenaOriginal = datos.CadenaOriginal();
+                t.CadenaOriginal = cadena;
                 t.MetodoPago = datos.MetodoPago;
                 t.Estatus = 3;
                 return Json(true, timbrado.UUID);
