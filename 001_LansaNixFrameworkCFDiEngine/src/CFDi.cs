@@ -531,7 +531,7 @@ namespace LansaNix.Framework.CFDi.Engine
                         Action = Operacion.ObtenerImpresionAcuse,
                         DateOperation = System.DateTime.Now,
                         PasswordEncoded = passwordEncoded,
-                        UserName = Convert.ToString(new Guid(comprobanteId)),
+                        UserName = user,
                         Version = 1
                     },
                 RequestData = new CFDiExtraRequest()

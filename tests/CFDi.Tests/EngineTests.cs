@@ -85,6 +85,12 @@ namespace CFDi.Tests
             Assert.Null(cancel.Results[0].MensajeError);
             var status = (CFDiCancelacionResponse)cfdi.ConsultarEstatusComprobante(StandIn.User, StandIn.PasswordB64, Rfc, stamped4.UUID, null, null, null);
             Assert.Contains("<estado>Cancelado</estado>", status.Results[0].XmlRespuesta);
+
+            byte[] acuse = cfdi.GenerarVersionImpresaAcuse(StandIn.User, StandIn.PasswordB64, Rfc, stamped4.UUID, "101", out error);
+            Assert.Equal(string.Empty, error);
+            Assert.Contains("ACUSE DE CANCELACION", Encoding.ASCII.GetString(acuse));
+            Assert.Null(cfdi.GenerarVersionImpresaAcuse(StandIn.User, FenveRex.Crypto.Utils.Base64Encode("otra"), Rfc, stamped4.UUID, "101", out error));
+            Assert.Equal("CFDI-401 Usuario o contraseña incorrectos", error);
         }
 
         [Fact]
