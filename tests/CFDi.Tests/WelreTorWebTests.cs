@@ -91,24 +91,27 @@ namespace CFDi.Tests
         [Fact]
         public void DownloadWritesTheTicketInvoicedOnThePortalIntoTheLocalTables()
         {
-            Assert.True(welreTor.GuardarTicket("NV0101", DateTime.Now.Year, "0", "-N/A-"), welreTor.strErrorMessage);
-            Assert.StartsWith("{\"Respuesta\": false", Invoice("NV0101", "otra-clave"));
+            Assert.True(welreTor.GuardarTicket("NV0102", DateTime.Now.Year, "0", "-N/A-"), welreTor.strErrorMessage);
+            Assert.StartsWith("{\"Respuesta\": false", Invoice("NV0102", "otra-clave"));
             Assert.True(welreTor.GuardarEmisor("ACT001", "VENTA", "01010101"), welreTor.strErrorMessage);
-            string reply = Invoice("NV0101", welreTor.GenerarTicketsClave("NV0101"));
+            string reply = Invoice("NV0102", welreTor.GenerarTicketsClave("NV0102"));
             Assert.StartsWith("{\"Respuesta\": true", reply);
             string uuid = reply.Split('"')[5];
             Assert.True(welreTor.ObtenerTicketsFacturados_SoloWindowsService());
-            Assert.Equal(new[] { "NV0101" }, welreTor.strArregloTickets);
+            Assert.Equal(new[] { "NV0102" }, welreTor.strArregloTickets);
 
             Assert.True(welreTor.WindowsService_TriggerDownload());
             string folio = (string)Db.Scalar("SELECT FOLIO_INTERNO FROM tblFacturaElectronica WHERE TIMBRE_UUID = '" + uuid + "'");
             Assert.StartsWith("W", folio);
-            Assert.Equal(116m, Db.Scalar("SELECT TOT_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = '" + folio + "'"));
-            Assert.Equal(16m, Db.Scalar("SELECT IVA_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = '" + folio + "'"));
-            Assert.Equal("NV0101", Db.Scalar("SELECT FOLIO_NV FROM tblFacturasRen WHERE FOLIO_FAC = '" + folio + "'"));
-            Assert.Equal(folio, Db.Scalar("SELECT FOLIO_FACT FROM tblNotasPorFactura WHERE FOLIO_NV = 'NV0101'"));
-            Assert.Equal(3, Db.Scalar("SELECT STS_DOC FROM tblGralVentas WHERE REF_DOC = 'NV0101'"));
-            Assert.Empty(Tickets("NV0101"));
+            Assert.Equal(580m, Db.Scalar("SELECT TOT_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = '" + folio + "'"));
+            Assert.Equal(80m, Db.Scalar("SELECT IVA_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = '" + folio + "'"));
+            // The invoice's line matched the sale's: its amount and expiry date come from tblRenVentas.
+            Assert.Equal(500m, Db.Scalar("SELECT IMP_SINDESC FROM tblFacturasRen WHERE FOLIO_FAC = '" + folio + "'"));
+            Assert.Equal(new DateTime(1800, 1, 1), Db.Scalar("SELECT FEC_CAD FROM tblFacturasRen WHERE FOLIO_FAC = '" + folio + "'"));
+            Assert.Equal("IVA 16%", Db.Scalar("SELECT DES_IMP FROM tblFacturasRen JOIN tblImpuestos ON COD_IMP = COD1_IMP WHERE FOLIO_FAC = '" + folio + "'"));
+            Assert.Equal(folio, Db.Scalar("SELECT FOLIO_FACT FROM tblNotasPorFactura WHERE FOLIO_NV = 'NV0102'"));
+            Assert.Equal(3, Db.Scalar("SELECT STS_DOC FROM tblGralVentas WHERE REF_DOC = 'NV0102'"));
+            Assert.Empty(Tickets("NV0102"));
         }
 
         [Fact]
