@@ -105,6 +105,7 @@ namespace CFDi.Tests
             Assert.StartsWith("W", folio);
             Assert.Equal(580m, Db.Scalar("SELECT TOT_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = '" + folio + "'"));
             Assert.Equal(80m, Db.Scalar("SELECT IVA_DOC FROM tblFacturasEnc WHERE FOLIO_FAC = '" + folio + "'"));
+            Assert.Equal("NV0102", Db.Scalar("SELECT FOLIO_NV FROM tblFacturasRen WHERE FOLIO_FAC = '" + folio + "'"));
             // The invoice's line matched the sale's: its amount and expiry date come from tblRenVentas.
             Assert.Equal(500m, Db.Scalar("SELECT IMP_SINDESC FROM tblFacturasRen WHERE FOLIO_FAC = '" + folio + "'"));
             Assert.Equal(new DateTime(1800, 1, 1), Db.Scalar("SELECT FEC_CAD FROM tblFacturasRen WHERE FOLIO_FAC = '" + folio + "'"));
