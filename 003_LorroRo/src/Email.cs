@@ -39,13 +39,18 @@ public class Email
 
         try
         {
-            // The message, attachment and client are not disposed, so the attached file can stay
-            // open after sending.
+            // The message, attachment and client are disposed after sending, so the attached file
+            // is released.
             smtpClient.Send(msg);
         }
         catch (SmtpException ex)       
         {
             ret = ex.Message;
+        }
+        finally
+        {
+            smtpClient.Dispose();
+            msg.Dispose();
         }
         return ret;
     }
