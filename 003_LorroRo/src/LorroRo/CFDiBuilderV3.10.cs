@@ -188,7 +188,7 @@ namespace LorroRo
             // Rows are grouped by the two tax rates, so each concept stands for one combination of
             // IMP1_ART and IMP2_ART, with quantities and amounts summed over the chosen tickets of
             // this global invoice.
-            p = Repository.FillRecordSet("SELECT FOLIO_FAC, COD1_ART, SUM(CAN_ART) AS CAN_ART, SUM(PCIO_VEN) AS PCIO_VEN, 'ACT' AS COD_UND, 0.0000 AS POR_DES, IMP1_ART, IMP2_ART, 1 AS EQV_UND, 0.0000 AS DECTO_ADI, 1 AS COD_MON, SUM(IMP1_REG) AS IMP1_REG, SUM(IMP2_REG) AS IMP2_REG, COD1_IMP, COD2_IMP, SUM(IMPTO_IMP) AS IMPTO_IMP, 1 AS TIP_CAM, 0 AS NUM_MOV, SUM(IMP_SINDESC) AS IMP_SINDESC, SUM(DCTO_GRAL) AS DCTO_GRAL, SUM(PCIO_UNI) AS PCIO_UNI, '' NUM_LOT, FEC_CAD, 'ACT' AS UND_CFDI, FOLIO_NV, CVEART_CFDI, SUM(IMPINT_REN) AS IMPINT_REN FROM tblFacturasRen WHERE FOLIO_FAC = '" + strFolioGlobalSql + "' AND FOLIO_NV IN ('" + strFolioNV + "') GROUP BY IMP1_ART, IMP2_ART;");
+            p = Repository.FillRecordSet("SELECT FOLIO_FAC, COD1_ART, SUM(CAN_ART) AS CAN_ART, SUM(PCIO_VEN) AS PCIO_VEN, SUM(PCIO_VEN * CAN_ART) AS IMP_VEN, 'ACT' AS COD_UND, 0.0000 AS POR_DES, IMP1_ART, IMP2_ART, 1 AS EQV_UND, 0.0000 AS DECTO_ADI, 1 AS COD_MON, SUM(IMP1_REG) AS IMP1_REG, SUM(IMP2_REG) AS IMP2_REG, COD1_IMP, COD2_IMP, SUM(IMPTO_IMP) AS IMPTO_IMP, 1 AS TIP_CAM, 0 AS NUM_MOV, SUM(IMP_SINDESC) AS IMP_SINDESC, SUM(DCTO_GRAL) AS DCTO_GRAL, SUM(PCIO_UNI) AS PCIO_UNI, '' NUM_LOT, FEC_CAD, 'ACT' AS UND_CFDI, FOLIO_NV, CVEART_CFDI, SUM(IMPINT_REN) AS IMPINT_REN FROM tblFacturasRen WHERE FOLIO_FAC = '" + strFolioGlobalSql + "' AND FOLIO_NV IN ('" + strFolioNV + "') GROUP BY IMP1_ART, IMP2_ART;");
 
             List<ConceptoV33> ltConceptos = new List<ConceptoV33>();
             foreach (DataRow dtRow in p.Rows)
@@ -251,9 +251,8 @@ namespace LorroRo
                     }
 
                     dctoIndividual = Math.Round((Convert.ToDecimal(dtRow["IMP_SINDESC"]) - importeIEPS) * Convert.ToDecimal(dtRow["DCTO_GRAL"]) / 100, 2);
-                    // The amount is unit value times quantity, computed in double and rounded to
-                    // 2.
-                    oConcepto.Importe = (decimal)Math.Round(Convert.ToDouble(dcctoIndividualTemp) * Convert.ToDouble(dtRow["CAN_ART"]), 2);
+                    // The amount is the sum of each line's price times quantity, rounded to 2.
+                    oConcepto.Importe = Math.Round(Convert.ToDecimal(dtRow["IMP_VEN"]), 2);
                 }
                 // Si no tiene precio normal, entonces todo va dentro de la regla de precios con descuento.
                 if (dcctoIndividualTemp == 0) dcctoIndividualTemp = 0.000001m;
@@ -269,7 +268,7 @@ namespace LorroRo
                 oConcepto.ClaveProdServ = "84111506"; // Servicios de facturación
                 oConcepto.ClaveDeUnidad = "ACT"; // Actividad
                 oConcepto.Unidad = "ACT";
-                oConcepto.Cantidad = 1;
+                oConcepto.Cantidad = Convert.ToDecimal(dtRow["CAN_ART"]);
                 oConcepto.Clave = dtRow["COD1_ART"].ToString();
                 // The unit value is taken net of discount and then raised by the first tax rate,
                 // e.g. (100 - 10) * 1.16 = 104.40.
