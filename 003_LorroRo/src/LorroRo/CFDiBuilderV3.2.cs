@@ -47,7 +47,7 @@ namespace LorroRo
                     // A note with no invoice is looked up under its own folio with generarError
                     // set, so a missing electronic record throws.
                     if (dataTable5.Rows.Count.Equals(0))
-                        dataTable = ObtenerFoliosRelacionadosAnticipos_DatosCFDI(dataRow3["FOL_REF"].ToString(), esFolioAnticipo, true, null, dataTable);
+                        dataTable = ObtenerFoliosRelacionadosAnticipos_DatosCFDI(dataRow3["FOL_REF"].ToString(), esFolioAnticipo, true, dataRow3["IMP_DOC"].ToString(), dataTable);
                     else
                     {
                         foreach (DataRow dataRow4 in dataTable5.Rows)
@@ -240,16 +240,16 @@ namespace LorroRo
                     {
                         documentoRelacionadoPago.NumeroParcialidad = 1;
                         // The installment is 1 plus the number of other distinct payment documents
-                        // for this invoice that have COD_STS 1, CON_GRL 'ACLI' and a stamped
+                        // for this invoice, or for a note with no invoice, that have COD_STS 1, CON_GRL 'ACLI' and a stamped
                         // record with ESTATUS_FE 0. Two earlier payments give 3. The current folio
                         // is excluded, so regenerating this receipt does not count itself.
-                        empty = "SELECT IFNULL(COUNT(DISTINCT FOL_DOC),0)+1 AS PARCIALIDAD FROM tblNotasPorFactura RIGHT JOIN tblRenCargosAbonos ON tblNotasPorFactura.FOLIO_NV = tblRenCargosAbonos.FOL_REF AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI' INNER JOIN tblFacturaElectronica ON tblFacturaElectronica.FOLIO_INTERNO = tblRenCargosAbonos.FOL_DOC AND ESTATUS_FE = 0 WHERE tblNotasPorFactura.FOLIO_FACT = '" + EscaparSql(text) + "' AND tblRenCargosAbonos.FOL_DOC <> '" + EscaparSql(strFacturaFolio) + "' ";
+                        empty = "SELECT IFNULL(COUNT(DISTINCT FOL_DOC),0)+1 AS PARCIALIDAD FROM tblNotasPorFactura RIGHT JOIN tblRenCargosAbonos ON tblNotasPorFactura.FOLIO_NV = tblRenCargosAbonos.FOL_REF AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI' INNER JOIN tblFacturaElectronica ON tblFacturaElectronica.FOLIO_INTERNO = tblRenCargosAbonos.FOL_DOC AND ESTATUS_FE = 0 WHERE (tblNotasPorFactura.FOLIO_FACT = '" + EscaparSql(text) + "' OR (tblNotasPorFactura.FOLIO_NV IS NULL AND tblRenCargosAbonos.FOL_REF = '" + EscaparSql(text) + "' AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI')) AND tblRenCargosAbonos.FOL_DOC <> '" + EscaparSql(strFacturaFolio) + "' ";
                         DataTable dataTable10 = repository.FillRecordSet(empty);
                         if (dataTable10.Rows.Count > 0)
                             documentoRelacionadoPago.NumeroParcialidad = Convert.ToInt32(dataTable10.Rows[0]["PARCIALIDAD"].ToString());
                         // Previously paid amounts come from the same filters, and type 7 documents
                         // are also excluded. They are summed across the note groups.
-                        empty = "SELECT FOLIO_FACT AS FOLIO_REL, FOL_REF AS FOLIO_NV, IFNULL(SUM(IMP_DOC),0) AS IMP_PAGADO, SUM(TOT_DOC) AS IMP_TOTAL, SUM(TOT_DOC) - SUM(IMP_DOC) AS IMP_SALDO FROM tblNotasPorFactura RIGHT JOIN tblRenCargosAbonos ON tblNotasPorFactura.FOLIO_NV = tblRenCargosAbonos.FOL_REF AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI' INNER JOIN tblFacturaElectronica ON tblFacturaElectronica.FOLIO_INTERNO = tblRenCargosAbonos.FOL_DOC AND ESTATUS_FE = 0 AND tblFacturaElectronica.TIPO_COMPROBANTE <> 7 WHERE tblNotasPorFactura.FOLIO_FACT = '" + EscaparSql(text) + "' AND tblRenCargosAbonos.FOL_DOC <> '" + EscaparSql(strFacturaFolio) + "' GROUP BY FOLIO_FACT, FOL_REF ;";
+                        empty = "SELECT FOLIO_FACT AS FOLIO_REL, FOL_REF AS FOLIO_NV, IFNULL(SUM(IMP_DOC),0) AS IMP_PAGADO, SUM(TOT_DOC) AS IMP_TOTAL, SUM(TOT_DOC) - SUM(IMP_DOC) AS IMP_SALDO FROM tblNotasPorFactura RIGHT JOIN tblRenCargosAbonos ON tblNotasPorFactura.FOLIO_NV = tblRenCargosAbonos.FOL_REF AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI' INNER JOIN tblFacturaElectronica ON tblFacturaElectronica.FOLIO_INTERNO = tblRenCargosAbonos.FOL_DOC AND ESTATUS_FE = 0 AND tblFacturaElectronica.TIPO_COMPROBANTE <> 7 WHERE (tblNotasPorFactura.FOLIO_FACT = '" + EscaparSql(text) + "' OR (tblNotasPorFactura.FOLIO_NV IS NULL AND tblRenCargosAbonos.FOL_REF = '" + EscaparSql(text) + "' AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI')) AND tblRenCargosAbonos.FOL_DOC <> '" + EscaparSql(strFacturaFolio) + "' GROUP BY FOLIO_FACT, FOL_REF ;";
                         decimal num = 0m;
                         DataTable dataTable11 = repository.FillRecordSet(empty);
                         if (dataTable11.Rows.Count > 0)
@@ -283,7 +283,8 @@ namespace LorroRo
                     }
                     recepcionPagos.DocumentoRelacionado.Add(documentoRelacionadoPago);
                 }
-                cFDiRequestV.Complemento = new Complemento();
+                if (cFDiRequestV.Complemento == null)
+                    cFDiRequestV.Complemento = new Complemento();
                 cFDiRequestV.Complemento.Complementos.Add(recepcionPagos);
             }
             cFDiRequestV.NotaDeVentas = new List<string>();
