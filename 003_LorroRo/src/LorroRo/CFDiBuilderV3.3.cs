@@ -80,8 +80,8 @@ namespace LorroRo
             DataTable DTLugarExpedicion = _databaseHelper.GetRecordSet(S, PSDataSources.ConexionGlobal);
             int Y = DTLugarExpedicion.Rows.Count;
             // Falls back to the company postal code when the join returns no row or CP_EXP holds
-            // an empty string.
-            if (!Y.Equals(0) && !DTLugarExpedicion.Rows[0][0].Equals(string.Empty))
+            // an empty string or NULL.
+            if (!Y.Equals(0) && !DTLugarExpedicion.Rows[0][0].ToString().Equals(string.Empty))
             {
                 CFDi.LugarDeExpedicion = DTLugarExpedicion.Rows[0]["CP_EXP"].ToString();
             }
@@ -187,7 +187,7 @@ namespace LorroRo
             #region "RECEPTOR"
 
             NominaReceptor NominaReceptor = new NominaReceptor();
-            S = "SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.CODIGOPOSTAL AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto FROM tblRHEmpleados AS E LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID LEFT JOIN tblBancos AS B ON E.BANCO = B.ID LEFT JOIN tblRHPersonas AS RHP ON RHP.ID_PERSONA = E.ID_PERSONA LEFT JOIN tblRHDomicilios AS C ON C.ID_DOMICILIO = RHP.DOMICILIO_PERSONA LEFT JOIN tblRHPuestos AS P ON E.ID_PUESTO = P.ID_PUESTO LEFT JOIN tblTipoContrato AS TC ON E.TIPO_CONTRATO = TC.ID LEFT JOIN tblTipoJornada AS TJ ON E.TIPO_CONTRATO = TJ.ID LEFT JOIN tblPeriodicidadPago AS TP ON E.PERIODICIDAD = TP.ID WHERE E.ID_PERSONA = '" + Persona + "';";
+            S = "SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.ESTADO AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto FROM tblRHEmpleados AS E LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID LEFT JOIN tblBancos AS B ON E.BANCO = B.ID LEFT JOIN tblRHPersonas AS RHP ON RHP.ID_PERSONA = E.ID_PERSONA LEFT JOIN tblRHDomicilios AS C ON C.ID_DOMICILIO = RHP.DOMICILIO_PERSONA LEFT JOIN tblRHPuestos AS P ON E.ID_PUESTO = P.ID_PUESTO LEFT JOIN tblTipoContrato AS TC ON E.TIPO_CONTRATO = TC.ID LEFT JOIN tblTipoJornada AS TJ ON E.TIPO_CONTRATO = TJ.ID LEFT JOIN tblPeriodicidadPago AS TP ON E.PERIODICIDAD = TP.ID WHERE E.ID_PERSONA = '" + Persona + "';";
             DataTable DTNominaReceptor = _databaseHelper.GetRecordSet(S, PSDataSources.ConexionAsistencia);
             NominaReceptor.Curp = DTNominaReceptor.Rows[0]["CURP"].ToString();
             NominaReceptor.NumSeguridadSocial = DTNominaReceptor.Rows[0]["NumSeguridadSocial"].ToString();
@@ -400,7 +400,7 @@ namespace LorroRo
                                 totalPensionRetiro = Convert.ToDecimal(DR["ImporteGravado"].ToString()) + Convert.ToDecimal(DR["ImporteExento"].ToString());
                             }
 
-                            if (EsJubilacionPensionRetiro)
+                            if (EsJubilacionPensionRetiro && EsJubilacionPensionRetiro_039 && EsJubilacionPensionRetiro_044)
                             {
                                 NominaPercepciones.JubilacionPensionRetiro = new NominaPercepcionesJubilacionPensionRetiro();
                                 NominaPercepciones.JubilacionPensionRetiro.IngresoAcumulable = 0;
@@ -565,9 +565,9 @@ namespace LorroRo
                     try { NominaOtroPago.TipoOtroPago = Convert.ToInt32(DR["ClaveAgrupadora"]).ToString("000"); } catch { return null; }
                     NominaOtroPago.CompensacionSaldosAFavor = null;
                     NominaOtroPago.SubsidioAlEmpleo = null;
-                    // Compares the raw column text, not the padded TipoOtroPago. Only a value
-                    // whose text is exactly "002" gets a subsidy node.
-                    if (DR["ClaveAgrupadora"].ToString().Equals("002"))
+                    // Compares the padded TipoOtroPago, so a grouping type of 2 gets a
+                    // subsidy node.
+                    if (NominaOtroPago.TipoOtroPago.Equals("002"))
                     {
                         NominaOtroPagoSubsidioAlEmpleo OtroPagoSubsidioAlEmpleo = new NominaOtroPagoSubsidioAlEmpleo();
                         OtroPagoSubsidioAlEmpleo.SubsidioCausado = Convert.ToDecimal(DR["ImporteGravado"]) + Convert.ToDecimal(DR["ImporteExento"]);
@@ -595,7 +595,7 @@ namespace LorroRo
                 NominaIncapacidad_v33 NominaIncapacidad = new NominaIncapacidad_v33();
                 NominaIncapacidad.DiasIncapacidad = Convert.ToInt32(DR["DiasIncapacidad"]);
                 // The sick-leave type comes from RH.Tipo, padded to two digits: 3 becomes "03".
-                try { NominaIncapacidad.TipoIncapacidad = Convert.ToInt32(DR["Tipo"]).ToString("00"); } catch { return null; }
+                try { NominaIncapacidad.TipoIncapacidad = Convert.ToInt32(DR["TipoIncapacidad"]).ToString("00"); } catch { return null; }
                 NominaIncapacidad.ImporteMonetario = Convert.ToDecimal(DR["Importe"]);
                 NominaIncapacidad.ImporteMonetarioSpecified = true;
                 ListNominaIncapacidad.Add(NominaIncapacidad);
