@@ -42,9 +42,10 @@ namespace LorroRo
             }
             catch (Exception ex)
             {
-                // On any exception the message is dropped, and the method returns a new
-                // XmlDocument with no root element.
+                // On any exception the message is read and the exception is passed on to the
+                // caller.
                 string mensaje = ex.Message;
+                throw;
             }
 
             return result;
@@ -431,8 +432,9 @@ namespace LorroRo
                 relacionados.Add(relacionado);
             }
             //Condicionales para agregar como Relacionados los CFDIS que hayan sido aplicados a ANTICIPOS Electrónicos
-            foliosEnFacturasAplicadoAnticipos = foliosEnFacturasAplicadoAnticipos.Substring(0,
-                foliosEnFacturasAplicadoAnticipos.Length - 1);
+            if (foliosEnFacturasAplicadoAnticipos.Length > 0)
+                foliosEnFacturasAplicadoAnticipos = foliosEnFacturasAplicadoAnticipos.Substring(0,
+                    foliosEnFacturasAplicadoAnticipos.Length - 1);
             // The relation block is attached only when at least one related document was found.
             if (relacionados.Count > 0)
             {
