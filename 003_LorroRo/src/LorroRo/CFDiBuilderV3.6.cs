@@ -632,6 +632,7 @@ namespace LorroRo {
                     regAfectados = repository.ExecuteNonQery(QRY, PSDataSources.ConexionGlobal);
 
                     QRY = "UPDATE tblEncCargosAbonos SET SAL_DOC=SAL_DOC+" + strImpDoc + " WHERE FOL_DOC='" + EscaparSql(strFOLIO_NV) + "' AND CON_GRL='CCLI'";
+                    regAfectados = repository.ExecuteNonQery(QRY, PSDataSources.ConexionGlobal);
                     QRY = "UPDATE tblRenCargosAbonos SET SAL_DOC=SAL_DOC+" + strImpDoc + " WHERE FOL_DOC='" + EscaparSql(strFOLIO_NV) + "' AND CON_GRL='CCLI'";
                     regAfectados = repository.ExecuteNonQery(QRY, PSDataSources.ConexionGlobal);
 
@@ -691,6 +692,11 @@ namespace LorroRo {
 
 
             XmlDocument xmlDocument = new XmlDocument();
+            if (error != string.Empty)
+            {
+                strErrorMessage = error;
+                return string.Empty;
+            }
             xmlDocument.LoadXml(result);
             result = string.Empty;
             if (xmlDocument.SelectSingleNode("//servicioPeticionesPendientes/uuids") != null)
@@ -773,6 +779,12 @@ namespace LorroRo {
                 result = ((LansaNix.Framework.CFDi.Business.Entity.Contract.CFDiCancelacionResponse)resultado).Results[0].XmlRespuesta;
             else
                 strError = error;
+
+            if (error != string.Empty)
+            {
+                strErrorMessage = error;
+                return string.Empty;
+            }
 
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.LoadXml(result);

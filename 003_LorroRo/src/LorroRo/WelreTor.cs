@@ -677,7 +677,9 @@ namespace LorroRo
             switch (version)
             {
                 case "v3":
-                    res = new CFDiBuilderV3(_connectionString, _connectionStringAsistencia).ConsultarPeticionesPendientes();
+                    CFDiBuilderV3 cfdiBuilderV3 = new CFDiBuilderV3(_connectionString, _connectionStringAsistencia);
+                    res = cfdiBuilderV3.ConsultarPeticionesPendientes();
+                    this.strErrorMessage = cfdiBuilderV3.strErrorMessage;
                     break;
             }
 
@@ -693,7 +695,9 @@ namespace LorroRo
             switch (version)
             {
                 case "v3":
-                    res = new CFDiBuilderV3(_connectionString, _connectionStringAsistencia).ResponderSolicitudCancelacion(uuidsConRespuestas);
+                    CFDiBuilderV3 cfdiBuilderV3 = new CFDiBuilderV3(_connectionString, _connectionStringAsistencia);
+                    res = cfdiBuilderV3.ResponderSolicitudCancelacion(uuidsConRespuestas);
+                    this.strErrorMessage = cfdiBuilderV3.strErrorMessage;
                     break;
             }
 
