@@ -60,6 +60,8 @@ namespace LorroRo
                 catch (Exception ex)
                 {
                     bOk = false;
+                    strErrorMessage = ex.Message;
+                    return string.Empty;
                 }
 
                 //manejar resultado
