@@ -67,13 +67,14 @@ namespace LorroRo
                 {
                     qryCreditos = "SELECT '01' AS CLAVE_SAT";
                     RSPagos = Repository.FillRecordSet(qryCreditos);
+                    cfdi.FormaPago = RSPagos.Rows[0]["CLAVE_SAT"].ToString();
                 }
                 else if (RSPagos.Rows.Count > 0)
                 {
                     cfdi.FormaPago = RSPagos.Rows[0]["CLAVE_SAT"].ToString();
                 }
 
-                // With no payment rows FormaPago is still empty at this point, so it becomes "99".
+                // An empty key becomes "99", for example when the top row had no CLAVE_SAT.
                 if (cfdi.FormaPago.Trim().Equals(String.Empty)) cfdi.FormaPago = "99";
 
                 cfdi.CondicionesDePago = "A 0 DIAS";
@@ -162,9 +163,9 @@ namespace LorroRo
                             
                             // Without IEPS breakdown the unit value is IMP_SINDESC per unit. With
                             // it, PCIO_VEN is grossed up by the general discount: 90.00 at 10%
-                            // gives 90 / 90 * 100 = 100.00. CAN_ART must not be zero and DCTO_GRAL
-                            // must not be 100, or the division throws.
-                            if (!desglozarIEPS)
+                            // gives 90 / 90 * 100 = 100.00. A DCTO_GRAL of 100 uses IMP_SINDESC per
+                            // unit too. CAN_ART must not be zero, or the division throws.
+                            if (!desglozarIEPS || Convert.ToDecimal(partida["DCTO_GRAL"]) == 100)
                                 //Factor descuento utilizado en el caso de obtener los atributos iva en la partida cuando es ticket. Caso contrario, iva viene dentro de las naturales.
                                 impuestoIntegrado = Convert.ToDecimal(partida["IMP_SINDESC"]) / Convert.ToDecimal(partida["CAN_ART"].ToString());
                             else
@@ -279,7 +280,8 @@ namespace LorroRo
                         concepto.Clave = (codBarras.Rows.Count.Equals(0) || codBarras.Rows[0][0].ToString().Equals(String.Empty)) ? partida["COD1_ART"].ToString() : codBarras.Rows[0]["COD_BARRAS"].ToString();
 
                         //Agregar impuestos incluidos
-                        concepto.ValorUnitarioConImpuesto = concepto.ValorUnitario - descuento + ((concepto.ValorUnitario - descuento) * Convert.ToDecimal(partida["IMP1_ART"]) / 100);
+                        decimal descuentoUnitario = Convert.ToDecimal(partida["CAN_ART"]) != 0 ? descuento / Convert.ToDecimal(partida["CAN_ART"]) : descuento;
+                        concepto.ValorUnitarioConImpuesto = concepto.ValorUnitario - descuentoUnitario + ((concepto.ValorUnitario - descuentoUnitario) * Convert.ToDecimal(partida["IMP1_ART"]) / 100);
 
                         //Agregar el descuento al Concepto del Comprobante
                         Decimal descuentoVal = descuento;
@@ -728,7 +730,7 @@ namespace LorroRo
                         cfdi.Impuestos = null;
                         break;
                 }
-                cfdi.Complemento = new Complemento();
+                if (cfdi.Complemento == null) cfdi.Complemento = new Complemento();
             }
             catch (ErrorCfdiException ex)
             {
