@@ -51,7 +51,15 @@ namespace LorroRo
                 LansaNix.Framework.CFDi.Engine.CFDi objInvoker = new LansaNix.Framework.CFDi.Engine.CFDi();
                 bResultado = objInvoker.GenerarPrefacturaV3(objCFDiRequestV3, strUsuario, strKey, out objPreFactura);
             }
-            catch (Exception) { bResultado = false; }
+            catch (Exception ex)
+            {
+                bResultado = false;
+                this.strErrorMessage = "La factura '" + strFolioGlobal + "' no pudo ser generada." +
+                    "\r\nMensaje: " + ex.Message;
+                MessageBox.Show(this.strErrorMessage, "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Repository.GuardaEntblFEPendientes(strFolioGlobal, "0" + bTipoDocto.ToString(), strEmails, strErrorMessage);
+                return false;
+            }
 
             if (bResultado)
             {
@@ -79,7 +87,7 @@ namespace LorroRo
             else
             {
                 // Only an ErrorResponse is shown, recorded and recorded as pending; any other
-                // failure, including an engine exception, returns false with no message.
+                // non-exception failure returns false with no message.
                 if (objPreFactura is ErrorResponse)
                 {
                     ErrorResponse objErrorResponse = objPreFactura as ErrorResponse;
