@@ -130,7 +130,7 @@ namespace LorroRo
         /// tables: "01" reads an invoice from tblFacturasEnc, "04" reads a return from
         /// tblEncDevolucion, and any other code reads a charge or credit document from
         /// tblEncCargosAbonos. "00" is handled as "01" but also turns on the generic-article mode.
-        /// A non-empty formaPagoSAT overrides both the payment form and the payment method. Many
+        /// A non-empty formaPagoSAT overrides the payment form and sets the method (PPD for 99). Many
         /// lookups read Rows[0] directly, so a missing catalog, tax, client or e-invoice row
         /// surfaces as an IndexOutOfRangeException and not as a message.
         /// </summary>
@@ -159,8 +159,8 @@ namespace LorroRo
             if (bDescuentoDesglosado)
             {
                 rsTemp = this.Repository.FillRecordSet("SELECT COUNT(FR.ImpInt_Ren) AS CambiarSiMayorACero FROM tblfacturasren AS FR " +
-                   "LEFT JOIN tblImpuestos AS I1 ON FR.Cod1_Imp = I1.Cod_Imp AND I1.Integra_Imp = 0 " +
-                   "LEFT JOIN tblImpuestos AS I2 ON FR.Cod2_Imp = I2.Cod_Imp AND I2.Integra_Imp = 0 " +
+                   "LEFT JOIN tblImpuestos AS I1 ON FR.Cod1_Imp = I1.Cod_Imp " +
+                   "LEFT JOIN tblImpuestos AS I2 ON FR.Cod2_Imp = I2.Cod_Imp " +
                    "WHERE Folio_Fac = '" + EscaparTextoSql(strFacturaFolio) + "' AND FR.ImpInt_Ren > 0 " +
                    "AND (I1.Integra_Imp IS NOT NULL AND I2.Integra_Imp IS NOT NULL AND I1.Integra_Imp > 0 AND I2.Integra_Imp > 0);");
                 // A positive count turns off the discount breakdown for the whole document.
@@ -472,8 +472,8 @@ namespace LorroRo
                         // undiscounted line amount divided by the quantity, so CAN_ART must not be
                         // zero. With IEPS breakdown it reverses the discount on the sale price:
                         // PCIO_VEN 90 with DCTO_GRAL 10 gives 90 / 90 * 100 = 100. DCTO_GRAL of
-                        // 100 would divide by zero.
-                        if (!desglosarIEPS) valorUnitario = Convert.ToDecimal(ren["IMP_SINDESC"]) / Convert.ToDecimal(ren["CAN_ART"].ToString());
+                        // 100 takes the undiscounted amount per unit instead.
+                        if (!desglosarIEPS || Convert.ToDecimal(ren["DCTO_GRAL"]) == 100) valorUnitario = Convert.ToDecimal(ren["IMP_SINDESC"]) / Convert.ToDecimal(ren["CAN_ART"].ToString());
                         else valorUnitario = Convert.ToDecimal(ren["PCIO_VEN"]) / (100 - Convert.ToDecimal(ren["DCTO_GRAL"])) * 100;
 
                         decimal impIntConc = 0;
@@ -573,7 +573,8 @@ namespace LorroRo
                     objConceptoF.Clave = (rsBarras.Rows.Count == 0 || rsBarras.Rows[0][0].Equals(string.Empty)) ? ren["COD1_ART"].ToString() : rsBarras.Rows[0]["COD_BARRAS"].ToString();
                     // Unit value after the line discount, plus the first tax rate. For a unit
                     // value of 100, a discount of 10 and IMP1_ART 16: 90 + 90 * 16 / 100 = 104.4.
-                    objConceptoF.ValorUnitarioConImpuesto = objConceptoF.ValorUnitario - dDescuentoPorConcepto + ((objConceptoF.ValorUnitario - dDescuentoPorConcepto) * Convert.ToDecimal(ren["IMP1_ART"]) / 100);
+                    decimal dDescuentoUnitario = objConceptoF.Cantidad != 0 ? dDescuentoPorConcepto / objConceptoF.Cantidad : dDescuentoPorConcepto;
+                    objConceptoF.ValorUnitarioConImpuesto = objConceptoF.ValorUnitario - dDescuentoUnitario + ((objConceptoF.ValorUnitario - dDescuentoUnitario) * Convert.ToDecimal(ren["IMP1_ART"]) / 100);
                     #endregion
 
                     #region Sumamos el importe del detalle de descuento
@@ -1183,7 +1184,7 @@ namespace LorroRo
                 {
                     // Se trasladan el IVA y el IEPS que no se integra.
                     if (rstImpuestos.Rows[0]["DES_TIPO1"].ToString().Contains("IVA") ||
-                        (rstImpuestos.Rows[0]["DES_TIPO1"].ToString().Contains("IEPS") && !Math.Abs(Convert.ToInt32(rstImpuestos.Rows[0]["INTEGRA_IMP2"])).Equals(1)))
+                        (rstImpuestos.Rows[0]["DES_TIPO1"].ToString().Contains("IEPS") && !Math.Abs(Convert.ToInt32(rstImpuestos.Rows[0]["INTEGRA_IMP1"])).Equals(1)))
                     {
                         bool flgFound1 = false;
                         foreach (ComprobanteImpuestosTraslado trasladoF in lstTraslados)
@@ -1429,7 +1430,7 @@ namespace LorroRo
             // matches. The transfer amount is also added to nTotalImporte.
             if (strTipoDocto == "2")
             {
-                DataTable rsDatosIVAG = this.Repository.FillRecordSet("SELECT IMP_DOC, IVA_DOC, POR_IMP FROM tblEncCargosAbonos WHERE FOL_GRL = '" + EscaparTextoSql(strFacturaFolio.Trim()) + "'");
+                DataTable rsDatosIVAG = this.Repository.FillRecordSet("SELECT IMP_DOC, IVA_DOC, POR_IMP, 0 AS EN_IMPORTE FROM tblEncCargosAbonos WHERE FOL_GRL = '" + EscaparTextoSql(strFacturaFolio.Trim()) + "'");
                 if (rsDatosIVAG.Rows.Count > 0)
                 {
                     lstTraslados.Clear();
@@ -1561,7 +1562,7 @@ namespace LorroRo
             else
             {
                 if (!string.IsNullOrEmpty(formaPagoSAT))
-                    objCFDiRequestV3.MetodoDePago = formaPagoSAT;
+                    objCFDiRequestV3.MetodoDePago = formaPagoSAT.Trim() == "99" ? c_MetodoPago.PPD.ToString() : c_MetodoPago.PUE.ToString();
                 else
                 {
                     switch (strTipoDocto)
@@ -1600,7 +1601,7 @@ namespace LorroRo
             }
 
             // Case-insensitive parse. It throws when MetodoDePago is null or not a member name or
-            // number of c_MetodoPago, and that includes a caller-supplied formaPagoSAT.
+            // number of c_MetodoPago.
             objCFDiRequestV3.MetodoPago = (c_MetodoPago)Enum.Parse(typeof(c_MetodoPago), objCFDiRequestV3.MetodoDePago, true);
             #endregion
 
