@@ -23,7 +23,7 @@ namespace LorroRo
         /// Builds the request that reactivates the tickets in strFolioNV (a semicolon-separated
         /// list) against the global invoice strFolioGlobal. It returns null when strFolioGlobal is
         /// not a global folio or has no stamped invoice record. It uses one concept per tax
-        /// combination, always with quantity 1.
+        /// combination, with the summed quantity.
         /// </summary>
         private CFDiRequestV4 ReactivarTicketEnGlobal_PACIFIC(string strFolioNV, string strFolioGlobal, string strTipoDocto, string strEmails, bool bDescuentoDesglosado, bool desglozarIEPS)
         {
@@ -160,7 +160,7 @@ namespace LorroRo
                 receptor.ClaveTributariaExterior = DT_DatosCliente.Rows[0]["RIF_CFDI"].ToString();
             }
 
-            receptor.UsoCFDi = "P01";
+            receptor.UsoCFDi = "S01";
             DomicilioFiscal domicilioReceptor = new DomicilioFiscal();
             domicilioReceptor.Calle = DT_DatosCliente.Rows[0]["CALL_NUM"].ToString();
             // An empty postal code or interior number is set to null rather than an empty string.
@@ -193,7 +193,7 @@ namespace LorroRo
             // Ticket lines are grouped by the pair of tax rates, so each concept stands for one
             // tax combination. Unit, discount percent, currency and exchange rate are constants in
             // the query.
-            DT_DatosConceptos = Repository.FillRecordSet("SELECT FOLIO_FAC, COD1_ART, SUM(CAN_ART) AS CAN_ART, SUM(PCIO_VEN) AS PCIO_VEN, 'ACT' AS COD_UND, 0.0000 AS POR_DES, IMP1_ART, IMP2_ART, 1 AS EQV_UND, 0.0000 AS DECTO_ADI, 1 AS COD_MON, SUM(IMP1_REG) AS IMP1_REG, SUM(IMP2_REG) AS IMP2_REG, COD1_IMP, COD2_IMP, SUM(IMPTO_IMP) AS IMPTO_IMP, 1 AS TIP_CAM, 0 AS NUM_MOV, SUM(IMP_SINDESC) AS IMP_SINDESC, SUM(DCTO_GRAL) AS DCTO_GRAL, SUM(PCIO_UNI) AS PCIO_UNI, '' NUM_LOT, FEC_CAD, 'ACT' AS UND_CFDI, FOLIO_NV, CVEART_CFDI, SUM(IMPINT_REN) AS IMPINT_REN FROM tblFacturasRen WHERE FOLIO_FAC = '" + strFolioGlobalSql + "' AND FOLIO_NV IN ('" + strFolioNV + "') GROUP BY IMP1_ART, IMP2_ART;");
+            DT_DatosConceptos = Repository.FillRecordSet("SELECT FOLIO_FAC, COD1_ART, SUM(CAN_ART) AS CAN_ART, SUM(PCIO_VEN) AS PCIO_VEN, SUM(PCIO_VEN * CAN_ART) AS IMP_VEN, 'ACT' AS COD_UND, 0.0000 AS POR_DES, IMP1_ART, IMP2_ART, 1 AS EQV_UND, 0.0000 AS DECTO_ADI, 1 AS COD_MON, SUM(IMP1_REG) AS IMP1_REG, SUM(IMP2_REG) AS IMP2_REG, COD1_IMP, COD2_IMP, SUM(IMPTO_IMP) AS IMPTO_IMP, 1 AS TIP_CAM, 0 AS NUM_MOV, SUM(IMP_SINDESC) AS IMP_SINDESC, SUM(DCTO_GRAL) AS DCTO_GRAL, SUM(PCIO_UNI) AS PCIO_UNI, '' NUM_LOT, FEC_CAD, 'ACT' AS UND_CFDI, FOLIO_NV, CVEART_CFDI, SUM(IMPINT_REN) AS IMPINT_REN FROM tblFacturasRen WHERE FOLIO_FAC = '" + strFolioGlobalSql + "' AND FOLIO_NV IN ('" + strFolioNV + "') GROUP BY IMP1_ART, IMP2_ART;");
             List<ConceptoV4> listaConceptos = new List<ConceptoV4>();
             
             foreach (DataRow productoFila in DT_DatosConceptos.Rows)
@@ -257,9 +257,8 @@ namespace LorroRo
                     }
 
                     dMontoDesc = Math.Round((Convert.ToDecimal(productoFila["IMP_SINDESC"]) - IMP_INTEGRADO) * Convert.ToDecimal(productoFila["DCTO_GRAL"]) / 100, 2);
-                    // The amount is computed in double and rounded to 2 before converting back to
-                    // decimal.
-                    producto.Importe = (decimal)Math.Round((double)precioUnitario * Convert.ToDouble(productoFila["CAN_ART"]), 2);
+                    // The amount is the sum of each line's price times quantity, rounded to 2.
+                    producto.Importe = Math.Round(Convert.ToDecimal(productoFila["IMP_VEN"]), 2);
                 }
 
                 //Datos FIscales
@@ -278,7 +277,7 @@ namespace LorroRo
                 producto.ClaveProdServ = "84111506";
                 producto.ClaveDeUnidad = "ACT";
                 producto.Unidad = "ACT";
-                producto.Cantidad = 1;
+                producto.Cantidad = Convert.ToDecimal(productoFila["CAN_ART"]);
                 producto.Clave = productoFila["COD1_ART"].ToString();
                 // Unit value with the first tax = (value - discount) * (1 + rate / 100), e.g. (100
                 // - 30) * 1.16 = 81.20.
