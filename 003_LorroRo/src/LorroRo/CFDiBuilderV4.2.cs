@@ -57,7 +57,7 @@ namespace LorroRo
 
                     //Acceder a los relacionados
                     if (dtRelacionadosEnNV.Rows.Count.Equals(0))
-                        table = ObtenerFoliosRelacionadosAnticipos_DatosCFDI(anticipo["FOL_REF"].ToString(), esFolioAnticipo, true, null, table);
+                        table = ObtenerFoliosRelacionadosAnticipos_DatosCFDI(anticipo["FOL_REF"].ToString(), esFolioAnticipo, true, anticipo["IMP_DOC"].ToString(), table);
                     else
                     {
                         // When the advance's sale note is on one or more invoices, each invoice is
@@ -219,6 +219,8 @@ namespace LorroRo
                         WHERE REF_DOC = '" + EscaparValorSql(strFacturaFolio) + "' GROUP BY tblFormasPago.CLAVE_SAT ORDER BY SUMATORIA DESC) ";
 
             DataTable tblUniversoDePagos = Repository.FillRecordSet(consulta);
+            //Complemento
+            Complemento complementoPagos = new Complemento();
 
             foreach (DataRow drPagos in tblUniversoDePagos.Rows)
             {
@@ -338,17 +340,18 @@ namespace LorroRo
                         //Sea o no una nota por factura, está considerando a todas aquellas de las que NO hay CPago
                         docRelacionado.NumeroParcialidad = 1;
                         // The instalment number is the count of other stamped (ESTATUS_FE = 0)
-                        // payment folios for this invoice, plus one. With two earlier payments
+                        // payment folios for this invoice, or for a note with no invoice, plus one. With two earlier payments
                         // this gives 3. The current folio is excluded so that regenerating it
                         // keeps its number.
-                        consulta2 = "SELECT IFNULL(COUNT(DISTINCT FOL_DOC),0)+1 AS PARCIALIDAD FROM tblNotasPorFactura RIGHT JOIN tblRenCargosAbonos ON tblNotasPorFactura.FOLIO_NV = tblRenCargosAbonos.FOL_REF AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI' INNER JOIN tblFacturaElectronica ON tblFacturaElectronica.FOLIO_INTERNO = tblRenCargosAbonos.FOL_DOC AND ESTATUS_FE = 0 WHERE tblNotasPorFactura.FOLIO_FACT = '" + EscaparValorSql(folioDeFactura) + "' AND tblRenCargosAbonos.FOL_DOC <> '" + EscaparValorSql(strFacturaFolio) + "' ";
+                        consulta2 = "SELECT IFNULL(COUNT(DISTINCT FOL_DOC),0)+1 AS PARCIALIDAD FROM tblNotasPorFactura RIGHT JOIN tblRenCargosAbonos ON tblNotasPorFactura.FOLIO_NV = tblRenCargosAbonos.FOL_REF AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI' INNER JOIN tblFacturaElectronica ON tblFacturaElectronica.FOLIO_INTERNO = tblRenCargosAbonos.FOL_DOC AND ESTATUS_FE = 0 WHERE (tblNotasPorFactura.FOLIO_FACT = '" + EscaparValorSql(folioDeFactura) + "' OR (tblNotasPorFactura.FOLIO_NV IS NULL AND tblRenCargosAbonos.FOL_REF = '" + EscaparValorSql(folioDeFactura) + "' AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI')) AND tblRenCargosAbonos.FOL_DOC <> '" + EscaparValorSql(strFacturaFolio) + "' ";
                         DataTable tblParcialidad = repo.FillRecordSet(consulta2);
                         if (tblParcialidad.Rows.Count > 0)
                             docRelacionado.NumeroParcialidad = Convert.ToInt32(tblParcialidad.Rows[0]["PARCIALIDAD"].ToString());
 
                         consulta2 = "SELECT FOLIO_FACT AS FOLIO_REL, FOL_REF AS FOLIO_NV, IFNULL(SUM(IMP_DOC),0) AS IMP_PAGADO, SUM(TOT_DOC) AS IMP_TOTAL, SUM(TOT_DOC) - SUM(IMP_DOC) AS IMP_SALDO " +
                             "FROM tblNotasPorFactura RIGHT JOIN tblRenCargosAbonos ON tblNotasPorFactura.FOLIO_NV = tblRenCargosAbonos.FOL_REF AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI' " +
-                            "INNER JOIN tblFacturaElectronica ON tblFacturaElectronica.FOLIO_INTERNO = tblRenCargosAbonos.FOL_DOC AND ESTATUS_FE = 0 AND tblFacturaElectronica.TIPO_COMPROBANTE <> 7 WHERE tblNotasPorFactura.FOLIO_FACT = '" + EscaparValorSql(folioDeFactura) + "' " +
+                            "INNER JOIN tblFacturaElectronica ON tblFacturaElectronica.FOLIO_INTERNO = tblRenCargosAbonos.FOL_DOC AND ESTATUS_FE = 0 AND tblFacturaElectronica.TIPO_COMPROBANTE <> 7 WHERE (tblNotasPorFactura.FOLIO_FACT = '" + EscaparValorSql(folioDeFactura) + "' " +
+                            "OR (tblNotasPorFactura.FOLIO_NV IS NULL AND tblRenCargosAbonos.FOL_REF = '" + EscaparValorSql(folioDeFactura) + "' AND tblRenCargosAbonos.COD_STS = 1 AND tblRenCargosAbonos.CON_GRL = 'ACLI')) " +
                             "AND tblRenCargosAbonos.FOL_DOC <> '" + EscaparValorSql(strFacturaFolio) + "' GROUP BY FOLIO_FACT, FOL_REF ;";
                         //Obtener ya pagado
                         decimal parcialidadPagada = 0;
@@ -392,11 +395,8 @@ namespace LorroRo
                     }
                     pagos.DocumentoRelacionado.Add(docRelacionado);
                 }
-                //Complemento
-                Complemento complementoPagos = new Complemento();
-
-                // A new Complemento is assigned on every pass, so after the loop it holds only the
-                // payment added on the last pass.
+                // The same Complemento is assigned on every pass, so after the loop it holds the
+                // payments added on all passes.
                 result.Complemento = complementoPagos;
 
                 result.Complemento.Complementos.Add(pagos);
