@@ -80,8 +80,8 @@ namespace LorroRo
                 dtLE = _databaseHelper.GetRecordSet(strSql, PSDataSources.ConexionGlobal);
                 int regs = dtLE.Rows.Count;
                 // The expedition postal code comes from the linked expedition place. When there is
-                // no linked row or its value is empty, the company's own postal code is used.
-                if (!regs.Equals(0) && !dtLE.Rows[0][0].Equals(string.Empty))
+                // no linked row or its value is empty or NULL, the company's own postal code is used.
+                if (!regs.Equals(0) && !dtLE.Rows[0][0].ToString().Equals(string.Empty))
                 {
                     envio.LugarDeExpedicion = dtLE.Rows[0]["CP_EXP"].ToString();
                 }
@@ -167,7 +167,7 @@ namespace LorroRo
                 NominaReceptor nominaReceptor = new NominaReceptor();
 
                 //Persona
-                strSql = "SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.CODIGOPOSTAL AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto " +
+                strSql = "SELECT E.ID_PERSONA AS NumEmpleado, E.CURP, E.TIPO_REGIMEN AS TipoRegimen, E.NUM_IMSS AS NumSeguridadSocial, D.NOMBRE AS Departamento, E.CLABE, B.ID AS Banco, E.FECHA_INICIO_LABORAL AS FechaInicioRelLaboral, E.SEMANAS AS Antiguedad, E.SUELDO_DIARIO AS SalarioBaseCotApor, E.SDI AS SalarioDiarioIntegrado , C.ESTADO AS Estado , P.NOMBRE_PUESTO AS Puesto, E.TIPO_CONTRATO AS TipoContrato, E.TIPO_JORNADA AS TipoJornada, E.PERIODICIDAD AS PeriodicidadPago, P.CLAVE_RIESGO AS RiesgoPuesto " +
                           " FROM tblRHEmpleados AS E " +
                           " LEFT JOIN tblRHDepartamentos AS D ON E.ID_DEPARTAMENTO = D.ID" +
                           " LEFT JOIN tblBancos AS B ON E.BANCO = B.ID" +
@@ -347,11 +347,9 @@ namespace LorroRo
                                         dTotJubiTipo = dImporteJubi;
                                     }
 
-                                    // bIncJubiTipo is true whenever either of the two blocks above
-                                    // ran, so this block always runs after them and its object
-                                    // replaces theirs. When 039 and 044 are both present, only
-                                    // this block runs.
-                                    if (bIncJubiTipo == true)
+                                    // This block runs only when 039 and 044 are both present,
+                                    // where neither block above runs.
+                                    if (bDpJubiTipo == true && bDpJubiParcTipo == true)
                                     {
                                         dImporteJubi = Convert.ToDecimal(drPer["ImporteGravado"].ToString()) + Convert.ToDecimal(drPer["ImporteExento"].ToString());
                                         jubilacion = new NominaPercepcionesJubilacionPensionRetiro();
@@ -528,7 +526,7 @@ namespace LorroRo
                         otroPago.SubsidioAlEmpleo = null;
                         // The subsidy node is built only for grouping code "002". SubsidioCausado
                         // is the same gravado plus exento amount as the payment itself.
-                        if (drDed["ClaveAgrupadora"].ToString().Equals("002"))
+                        if (otroPago.TipoOtroPago.Equals("002"))
                         {
                             NominaOtroPagoSubsidioAlEmpleo nomSubEmpleo = new NominaOtroPagoSubsidioAlEmpleo();
                             nomSubEmpleo.SubsidioCausado = Convert.ToDecimal(drDed["ImporteGravado"]) + Convert.ToDecimal(drDed["ImporteExento"]);
@@ -553,7 +551,7 @@ namespace LorroRo
                     NominaIncapacidad_v33 nomInca = new NominaIncapacidad_v33();
                     nomInca.DiasIncapacidad = Convert.ToInt32(drInca["DiasIncapacidad"]);
                     //CATALOGO DEL SAT c_TipoIncapacidad de los tipos de Incapacidades
-                    try { nomInca.TipoIncapacidad = Convert.ToInt32(drInca["Tipo"]).ToString("00"); } catch { return null; }
+                    try { nomInca.TipoIncapacidad = Convert.ToInt32(drInca["TipoIncapacidad"]).ToString("00"); } catch { return null; }
                     nomInca.ImporteMonetario = Convert.ToDecimal(drInca["Importe"]);
                     nomInca.ImporteMonetarioSpecified = true;
                     lstIncapacidades.Add(nomInca);
