@@ -500,6 +500,7 @@ namespace LorroRo
                 // not, no goods are read and NumTotalMercancia is "0".
                 var nodosMercan = xmlMercancias.SelectNodes("Mercancías/Mercancia");
                 int cnt = 0;
+                decimal pesoNeto = 0;
                 foreach (XmlNode nodo in nodosMercan)
                 {
                     cnt++;
@@ -517,15 +518,17 @@ namespace LorroRo
                     mercan.CveMaterialPeligroso = "";
                     mercan.Embalaje = "";
                     mercan.DescripcionEmbalaje = "";
-                    // "#,0.000" adds group separators and exactly three decimals. For example,
-                    // 1234.5 becomes "1,234.500" under a culture that uses a comma for grouping.
-                    mercan.PesoEnKg = String.Format("{0:#,0.000}", Convert.ToDouble(nodo.Attributes["PesoEnKg"].Value));   //Attributes
+                    // "0.000" writes exactly three decimals without group separators. For example,
+                    // 1234.5 becomes "1234.500".
+                    mercan.PesoEnKg = String.Format("{0:0.000}", Convert.ToDouble(nodo.Attributes["PesoEnKg"].Value));   //Attributes
+                    pesoNeto += Convert.ToDecimal(nodo.Attributes["PesoEnKg"].Value);
                     mercan.ValorMercancia = "";                                                                             //Attributes
                     mercan.Moneda = "MXN";                                                                                  //Attributes
                     mercan.Pedimento = nodo.Attributes["Pedimento"].Value.ToString();                                      //Attributes
 
                     mercancia.Add(mercan);
                 }
+                merca.PesoNetoTotal = pesoNeto.ToString("0.###");
                 // The goods count is the number of Mercancia nodes read above.
                 merca.NumTotalMercancia = cnt.ToString();                  //Attributes SumaItems
                 cnt = 0;
@@ -577,10 +580,11 @@ namespace LorroRo
                 cartaporte.Mercancias = merca;
 
                 List<TiposFigura> tipoFigLista = new List<TiposFigura>();
-                TiposFigura tipoFig = new TiposFigura();                                                    //Element
+                TiposFigura tipoFig;                                                    //Element
                 var nodosTiposF = xmlFiguraTrans.SelectNodes("FiguraTransporte/TiposFigura");
                 foreach (XmlNode nodo in nodosTiposF)
                 {
+                    tipoFig = new TiposFigura();
                     tipoFig.TipoFigura = nodo.Attributes["TipoFigura"].Value.ToString();                                //Attributes
                     tipoFig.RFCFigura = nodo.Attributes["RFCFigura"].Value.ToString();                                  //Attributes
                     tipoFig.ResidenciaFiscalFigura = nodo.Attributes["ResidenciaFiscalFigura"].Value.ToString();        //Attributes
