@@ -24,7 +24,7 @@ namespace LorroRo
         #region [SerializarRequest]
         /// <summary>
         /// Serializes the request with XmlSerializer for its runtime type and loads the result into
-        /// an XmlDocument. Any failure yields an empty document.
+        /// an XmlDocument. Any failure is passed on to the caller.
         /// </summary>
         private XmlDocument SerializarRequest(object request)
         {
@@ -42,6 +42,7 @@ namespace LorroRo
             catch (Exception ex)
             {
                 var mess = ex.Message;
+                throw;
             }
 
             return doc;
@@ -217,7 +218,8 @@ namespace LorroRo
 
                 listaCfdiRelacionados.Add(cfdiRelacionado);
             }
-            strUUIDelAnticipo = strUUIDelAnticipo.Substring(0, (strUUIDelAnticipo.Length - 1));
+            if (strUUIDelAnticipo.Length > 0)
+                strUUIDelAnticipo = strUUIDelAnticipo.Substring(0, (strUUIDelAnticipo.Length - 1));
 
             //Agregar los UUIDS donde se aplico el anticipo.
             if (listaCfdiRelacionados.Count > 0)
@@ -230,7 +232,7 @@ namespace LorroRo
             }
 
             //Datos de suma de Importes Totales.
-            strQuery = "SELECT SUM(IMP_DOC) AS IMP_DOC, SUM(IVA_DOC) AS IVA_DOC, POR_IMP FROM tblEncCargosAbonos WHERE FOL_DOC ";
+            strQuery = "SELECT SUM(IMP_DOC) AS IMP_DOC, SUM(IVA_DOC) AS IVA_DOC, MAX(POR_IMP) AS POR_IMP FROM tblEncCargosAbonos WHERE FOL_DOC ";
             // Not an advance: totals are summed over the related folios gathered above. Advance:
             // totals come only from this folio. The client query below takes the opposite side.
             strQuery += esFolioAnticipo == false
