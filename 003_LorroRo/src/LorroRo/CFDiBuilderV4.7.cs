@@ -223,13 +223,15 @@ namespace LorroRo
 
                     // Steps run in this order: restore the advance header balance and status,
                     // delete the advance's applied lines, give the amount back to the note's CCLI
-                    // line, then reset the ticket totals.
+                    // header and line, then reset the ticket totals.
                     numFilas = repository.ExecuteNonQery(query, PSDataSources.ConexionGlobal);
 
                     query = "DELETE FROM tblRenCargosAbonos WHERE FOL_DOC = '" + EscaparSql(strFolioAnticipo) + "'";
 
                     numFilas = repository.ExecuteNonQery(query, PSDataSources.ConexionGlobal);
 
+                    numFilas = repository.ExecuteNonQery("UPDATE tblEncCargosAbonos SET SAL_DOC=SAL_DOC+? WHERE FOL_DOC=? AND CON_GRL='CCLI'",
+                        PSDataSources.ConexionGlobal, strImporteAplicadoAnticipo, strNotaDeVentaRelacionada);
                     query = "UPDATE tblRenCargosAbonos SET SAL_DOC=SAL_DOC+" + strImporteAplicadoAnticipo + " WHERE FOL_DOC='" + EscaparSql(strNotaDeVentaRelacionada) + "' AND CON_GRL='CCLI'";
 
                     numFilas = repository.ExecuteNonQery(query, PSDataSources.ConexionGlobal);
@@ -283,6 +285,11 @@ namespace LorroRo
 
             // Only the XML of the first result is read.
             if (errores == string.Empty) resultado = ((CFDiCancelacionResponse)response).Results[0].XmlRespuesta; else error = errores;
+            if (error != string.Empty)
+            {
+                strErrorMessage = error;
+                return string.Empty;
+            }
 
             XmlDocument objXml1 = new XmlDocument();
             objXml1.LoadXml(resultado);
@@ -354,6 +361,12 @@ namespace LorroRo
             }
 
             if (errores == string.Empty) resultado = ((CFDiCancelacionResponse)response).Results[0].XmlRespuesta; else error = errores;
+
+            if (error != string.Empty)
+            {
+                strErrorMessage = error;
+                return string.Empty;
+            }
 
             XmlDocument objXml1 = new XmlDocument();
             objXml1.LoadXml(resultado);

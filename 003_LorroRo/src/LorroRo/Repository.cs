@@ -441,11 +441,12 @@ namespace LorroRo
             return _helper.ExecuteScalar<T>(sql, PSDataSources.ConexionGlobal);
         }
         /// <summary>
-        /// Unlike the helpers above, this one lets the caller choose the data source.
+        /// Unlike the helpers above, this one lets the caller choose the data source. Values given
+        /// after it fill the "?" parameters of the SQL in order.
         /// </summary>
-        public int ExecuteNonQery(string sql, PSDataSources dataSource)
+        public int ExecuteNonQery(string sql, PSDataSources dataSource, params object[] valores)
         {
-            return _helper.ExecuteNonQuery(sql, dataSource);
+            return _helper.ExecuteNonQuery(sql, dataSource, valores);
         }
         public void EliminarFacturaPendiente(string folioFactura)
         {

@@ -231,7 +231,7 @@ namespace LorroRo
         string ObtenerUUIDFactura(string folioInterno, string tipoDeComprobante);
         DataTable FillRecordSet(string sql);
         T ExecuteScalar<T>(string sql);
-        int ExecuteNonQery(string sql, PSDataSources dataSource);
+        int ExecuteNonQery(string sql, PSDataSources dataSource, params object[] valores);
 
         string ConnectionString { get; }
         DbProviderFactory Provider { get; }
