@@ -62,6 +62,7 @@ namespace LorroRo
                     {
                         sQuery = "SELECT '01' AS CLAVE_SAT";
                         formaPago = Repository.FillRecordSet(sQuery);
+                        emisionCFDi.FormaPago = formaPago.Rows[0]["CLAVE_SAT"].ToString();
                     }
                     else
                     if ((formaPago.Rows.Count > 0))
@@ -71,8 +72,7 @@ namespace LorroRo
                         emisionCFDi.FormaPago = formaPago.Rows[0]["CLAVE_SAT"].ToString();
                     }
 
-                    // An empty key becomes 99, whether no payment rows were found or the top row
-                    // had no CLAVE_SAT.
+                    // An empty key becomes 99, for example when the top row had no CLAVE_SAT.
                     if (emisionCFDi.FormaPago.Trim().Equals(string.Empty)) emisionCFDi.FormaPago = "99";
 
 					string sErrorMsj = "";
@@ -139,11 +139,11 @@ namespace LorroRo
 
                             // For T or P documents with a broken-out discount, the unit value is
                             // rebuilt from before the discount. With IEPS broken out, PCIO_VEN 90
-                            // and DCTO_GRAL 10 give 90 / 90 * 100 = 100. DCTO_GRAL of 100 divides
-                            // by zero, and that exception is not caught below.
+                            // and DCTO_GRAL 10 give 90 / 90 * 100 = 100. DCTO_GRAL of 100 uses
+                            // the pre-discount amount per unit instead.
                             if ((emisionCFDi.TipoDeComprobante == "T" || emisionCFDi.TipoDeComprobante == "P") && bDescuentoDesglosado)
                             {
-                                if (!desglozarIEPS)
+                                if (!desglozarIEPS || Convert.ToDecimal(row["DCTO_GRAL"]) == 100)
                                     pesoU = Convert.ToDecimal(row["IMP_SINDESC"]) / Convert.ToDecimal(row["CAN_ART"].ToString());
                                 else
                                     pesoU = (Convert.ToDecimal(row["PCIO_VEN"])
@@ -256,8 +256,9 @@ namespace LorroRo
 
                             // Example: ValorUnitario 100, vDescuento 20 and IMP1_ART 16 give 80 +
                             // 12.8 = 92.8.
-                            concepto.ValorUnitarioConImpuesto = (concepto.ValorUnitario - vDescuento) +
-                                                                ((concepto.ValorUnitario - vDescuento) * Convert.ToDecimal(row["IMP1_ART"]) / 100);
+                            decimal vDescuentoU = Convert.ToDecimal(row["CAN_ART"]) != 0 ? vDescuento / Convert.ToDecimal(row["CAN_ART"]) : vDescuento;
+                            concepto.ValorUnitarioConImpuesto = (concepto.ValorUnitario - vDescuentoU) +
+                                                                ((concepto.ValorUnitario - vDescuentoU) * Convert.ToDecimal(row["IMP1_ART"]) / 100);
                             decimal vDescuento2 = vDescuento;
 
                             //Solo en caso de que sea desglosado
@@ -714,7 +715,7 @@ namespace LorroRo
                             emisionCFDi.Impuestos = null;
                             break;
                     }
-                    emisionCFDi.Complemento = new Complemento();
+                    if (emisionCFDi.Complemento == null) emisionCFDi.Complemento = new Complemento();
                 }
             }
             catch (ErrorCfdiException ex)
