@@ -65,14 +65,22 @@ namespace LorroRo
             try
             {
                 LansaNix.Framework.CFDi.Engine.CFDi cfdiEngine = new LansaNix.Framework.CFDi.Engine.CFDi();
-                // An exception from the engine leaves result_pacific as a plain OperationResult,
-                // so the ErrorResponse branch below is skipped: no message box, no pending record,
-                // and strErrorMessage is left as it was.
+                // An exception from the engine is shown, stored in strErrorMessage and recorded
+                // as pending before returning false.
                 result = cfdiEngine.GenerarPrefacturaV4(request, Usuario, Password, out result_pacific);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 result = false;
+                strErrorMessage = "La factura '" +
+                                  strFolioGlobal +
+                                  "' no pudo ser generada." +
+                                  Environment.NewLine +
+                                  "Mensaje: " +
+                                  ex.Message;
+                MessageBox.Show(strErrorMessage, "Contoso FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                Repository.GuardaEntblFEPendientes(strFolioGlobal, "0" + bTipoDocto.ToString(), strEmails, strErrorMessage);
+                return result;
             }
 
             if (result)
