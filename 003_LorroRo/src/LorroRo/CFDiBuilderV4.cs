@@ -43,8 +43,8 @@ namespace LorroRo
                 DataTable impuestoIntegradoTable = Repository.FillRecordSet(
                     "SELECT COUNT(FR.ImpInt_Ren) AS CambiarSiMayorACero " +
                     "FROM tblfacturasren AS FR " +
-                    "LEFT JOIN tblImpuestos AS I1 ON FR.Cod1_Imp = I1.Cod_Imp AND I1.Integra_Imp = 0 " +
-                    "LEFT JOIN tblImpuestos AS I2 ON FR.Cod2_Imp = I2.Cod_Imp AND I2.Integra_Imp = 0 " +
+                    "LEFT JOIN tblImpuestos AS I1 ON FR.Cod1_Imp = I1.Cod_Imp " +
+                    "LEFT JOIN tblImpuestos AS I2 ON FR.Cod2_Imp = I2.Cod_Imp " +
                     "WHERE Folio_Fac = '" + EscaparValorSql(strFacturaFolio) + "' AND FR.ImpInt_Ren > 0 " +
                     "AND (I1.Integra_Imp IS NOT NULL AND I2.Integra_Imp IS NOT NULL AND I1.Integra_Imp > 0 AND I2.Integra_Imp > 0);");
                 // COUNT without GROUP BY always returns exactly one row, so Rows[0] is present
@@ -422,7 +422,7 @@ namespace LorroRo
                         )
                     {
                         // SAT ya no pide los impuestos que integran
-                        if (desglosarIEPS == false)
+                        if (desglosarIEPS == false || Convert.ToDecimal(row["DCTO_GRAL"]) == 100)
                         {
                             // El importe sin descuento entre la cantidad da el valor unitario
                             dsubTotalConImpuestos = Convert.ToDecimal(row["IMP_SINDESC"]) / Convert.ToDecimal(row["CAN_ART"].ToString()); 
@@ -430,7 +430,7 @@ namespace LorroRo
                         else
                         {
                             // This grosses a discounted price back up: PCIO_VEN 90 with DCTO_GRAL
-                            // 10 gives 90 / 90 * 100 = 100. A DCTO_GRAL of 100 divides by zero.
+                            // 10 gives 90 / 90 * 100 = 100. A DCTO_GRAL of 100 takes the branch above.
                             dsubTotalConImpuestos = Convert.ToDecimal(row["PCIO_VEN"]) / (100 - Convert.ToDecimal(row["DCTO_GRAL"])) * 100;
                         }
 
@@ -550,7 +550,8 @@ namespace LorroRo
                     cptoVta.Clave = barCodeTable.Rows.Count.Equals(0) || barCodeTable.Rows[0][0].Equals((object)string.Empty) ? row["COD1_ART"].ToString() : barCodeTable.Rows[0]["COD_BARRAS"].ToString();
                     // This is the discounted unit value plus the first tax rate applied to it:
                     // (100 - 10) + (100 - 10) * 16 / 100 = 104.40. The second tax is not included.
-                    cptoVta.ValorUnitarioConImpuesto = cptoVta.ValorUnitario - importeConDescuento + (cptoVta.ValorUnitario - importeConDescuento) * Convert.ToDecimal(row["IMP1_ART"])/100;
+                    decimal descuentoUnitario = cptoVta.Cantidad != 0 ? importeConDescuento / cptoVta.Cantidad : importeConDescuento;
+                    cptoVta.ValorUnitarioConImpuesto = cptoVta.ValorUnitario - descuentoUnitario + (cptoVta.ValorUnitario - descuentoUnitario) * Convert.ToDecimal(row["IMP1_ART"])/100;
                     decimal totalDeDescuento = importeConDescuento;
                     // Only positive discounts with the breakout on are added. They go into both
                     // the concept and the document total, so the two stay in step.
@@ -1274,7 +1275,7 @@ namespace LorroRo
                     // Primero revisar que los impuestos sean impuestos que no sean integrados
                     if (impuestosDetTable.Rows[0]["DES_TIPO1"].ToString().Contains("IVA")
                         || (impuestosDetTable.Rows[0]["DES_TIPO1"].ToString().Contains("IEPS")
-                        && !Math.Abs(Convert.ToInt32(impuestosDetTable.Rows[0]["INTEGRA_IMP2"])).Equals(1)))
+                        && !Math.Abs(Convert.ToInt32(impuestosDetTable.Rows[0]["INTEGRA_IMP1"])).Equals(1)))
                     {
                         bool found = false;
                         foreach (ComprobanteImpuestosTraslado retTax in listTraslados)
@@ -1546,7 +1547,7 @@ namespace LorroRo
             if (strTipoDocto == "2")
             {
                 // Agarrar solamente encCargosAbonos y el IVA_DOC de la condición de pago -> solo es una NotaVenta
-                DataTable cargosAbonosIVA = Repository.FillRecordSet("SELECT IMP_DOC, IVA_DOC, POR_IMP FROM tblEncCargosAbonos WHERE FOL_GRL = '" + EscaparValorSql(strFacturaFolio.Trim()) + "'");
+                DataTable cargosAbonosIVA = Repository.FillRecordSet("SELECT IMP_DOC, IVA_DOC, POR_IMP, 0 AS EN_IMPORTE FROM tblEncCargosAbonos WHERE FOL_GRL = '" + EscaparValorSql(strFacturaFolio.Trim()) + "'");
                 if (cargosAbonosIVA.Rows.Count > 0)
                 {
                     // Type 2 discards the traslados collected from the concepts. It sends a single
@@ -1682,7 +1683,7 @@ namespace LorroRo
             else
             {
                 if (!string.IsNullOrEmpty(formaPagoSAT))
-                    complexType.MetodoDePago = formaPagoSAT;
+                    complexType.MetodoDePago = formaPagoSAT.Trim() == "99" ? c_MetodoPago.PPD.ToString() : c_MetodoPago.PUE.ToString();
                 else
                 {
                     switch (strTipoDocto)
