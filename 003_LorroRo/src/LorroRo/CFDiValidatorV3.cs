@@ -46,7 +46,7 @@ namespace LorroRo
                         matchResults = regexObj.Match(infoAduana.NumeroPedimento);
                         if (!matchResults.Success)
                         {
-                            MessageBox.Show(string.Format("NúmeroPedimento: {0} no concuerda con el formato: ##{ESP}{ESP}##{ESP}{ESP}####{ESP}{ESP}#######", infoAduana.NumeroPedimento), "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                            MessageBox.Show(string.Format("NúmeroPedimento: {0} no concuerda con el formato: ##{{ESP}}{{ESP}}##{{ESP}}{{ESP}}####{{ESP}}{{ESP}}#######", infoAduana.NumeroPedimento), "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
                             ok = false;
                         }
                     }
@@ -210,6 +210,7 @@ namespace LorroRo
                             {
                                 MessageBox.Show("El valor PeriodicidadPago debe ser '99'" + Environment.NewLine +
                                     "para la nómina Extraordinaria.", "LansaNix FE (DLL)", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                ok = false;
                             }
                             break;
                     }
