@@ -216,6 +216,7 @@ namespace LorroRo
                                                     Environment.NewLine + "para la nómina Extraordinaria.",
                                         "Facturador FE (DLL)",
                                         MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                    result = false;
                                 }
                                 break;
                         }
