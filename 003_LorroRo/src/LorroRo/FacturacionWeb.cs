@@ -400,7 +400,7 @@ namespace LorroRo
             string strSATMetodoPago = FW_Obtener_CFDi_MP(folioTicket);
             // Any payment-method answer longer than three characters is stored as "ERR".
             if (strSATMetodoPago.Length > 3) strSATMetodoPago = "ERR";
-            string strSATCuentaPago = xmlCFDi.SelectSingleNode("//*").Attributes["FormaPago"].Value;
+            string strSATCuentaPago = xmlCFDi.SelectSingleNode("//*").Attributes["FormaPago"] != null ? xmlCFDi.SelectSingleNode("//*").Attributes["FormaPago"].Value : string.Empty;
             string strDependenciaDestino = "";
             string strDependenciaEntrega = "0";
             string strSATUsoCFDi = xmlCFDi.SelectSingleNode("//cfdi:Comprobante/cfdi:Receptor", nsmgr).Attributes["UsoCFDI"].Value;
@@ -471,7 +471,9 @@ namespace LorroRo
             sqlStr = "SELECT COD_REGIMEN FROM tblRegimenEmpresa WHERE CFDI_REGIMEN = '" + EscaparSQL(strRegimenes) + "' AND ACTIVO <> 0 UNION SELECT COD_REGIMEN FROM tblRegimenEmpresa WHERE ACTIVO <> 0;";
             strRegimenes = fuente.ExecuteScalar<string>(sqlStr);
 
-            string strCondPago = xmlCFDi.SelectSingleNode("//cfdi:Comprobante", nsmgr).Attributes["CondicionesDePago"].Value;
+            string strCondPago = string.Empty;
+            if (xmlCFDi.SelectSingleNode("//cfdi:Comprobante", nsmgr).Attributes["CondicionesDePago"] != null)
+                strCondPago = xmlCFDi.SelectSingleNode("//cfdi:Comprobante", nsmgr).Attributes["CondicionesDePago"].Value;
             string strMetodoPago = strSATMetodoPago;
             string strNumCtaPago = "No I";
             string strLugarExpedicion = "0";
@@ -508,6 +510,7 @@ namespace LorroRo
             fuente.ExecuteNonQery(sqlStr, PSDataSources.ConexionGlobal);
 
             // Links the ticket to the invoice, with the CFDI total as the ticket total.
+            fuente.ExecuteNonQery("DELETE FROM tblNotasPorFactura WHERE FOLIO_NV = ? AND FOLIO_FACT = ?;", PSDataSources.ConexionGlobal, folioTicket, folioFactura);
             sqlStr = "INSERT tblNotasPorFactura SELECT '" + EscaparSQL(folioTicket) + "' AS FOLIO_NV, '" + EscaparSQL(folioFactura) + "' AS FOLIO_FACT, " + strTotal + " AS TOTAL_NV;";
             fuente.ExecuteNonQery(sqlStr, PSDataSources.ConexionGlobal);
 
@@ -833,40 +836,48 @@ namespace LorroRo
                 if (arrFolio.Length > 1)
                     strFolio = arrFolio[0];
 
-                string strCFDi = FW_Obtener_CFDi_SAT(strFolio);
+                try
+                {
+                    string strCFDi = FW_Obtener_CFDi_SAT(strFolio);
 
-                // Anything that does not start with '<' is an error reply and is skipped. An empty
-                // reply throws here.
-                bool blnCFDi = (strCFDi.Substring(0, 1).Equals("<"));//Si regresa algún XML de respuesta
-                if (!blnCFDi)
+                    // Anything that does not start with '<' is an error reply and is skipped. An empty
+                    // reply throws here, and the catch below logs it and goes on with the next folio.
+                    bool blnCFDi = (strCFDi.Substring(0, 1).Equals("<"));//Si regresa algún XML de respuesta
+                    if (!blnCFDi)
+                    {
+                        todoOk = false;
+                        continue;
+                    }
+
+                    bool cargoLocalCorrecto = this.FW_GuardarXmlCFDi_en_PDVtblFacturacion(strFolio, strCFDi);
+                    if (!cargoLocalCorrecto) {
+                        File.AppendAllText(fileNameLog, "  No se pudo guardar el Folio de Factura: " +  strFolio + Environment.NewLine);
+                        todoOk = false;
+                    } else {
+                        File.AppendAllText(fileNameLog, "  Se guardó el Folio de Factura: " +  strFolio + Environment.NewLine);
+
+                        #region "Confirma actualización en Servicio Web y elimina de la nube"
+
+                        // Deleting from the cloud happens only after the local save, so a folio that
+                        // failed locally is offered again on the next run.
+                        string strRespuestaElimina = this.FW_EliminarTicket(strFolio);
+                        // Convert.ToBoolean throws when the parser returns an empty string, i.e. when
+                        // the reply has no "Respuesta" key.
+                        bool blnResElim = System.Convert.ToBoolean(JSONParser("Respuesta", strRespuestaElimina));
+                        if (!blnResElim) 
+                            todoOk = false ;
+                        if (blnResElim)
+                            File.AppendAllText(fileNameLog, "  Se eliminó de la nube la Factura: " + strFolio + Environment.NewLine);
+                        else
+                            File.AppendAllText(fileNameLog, "  No se pudo eliminar de la nube la Factura: " + strFolio + Environment.NewLine);
+
+                        #endregion
+                    }
+                }
+                catch (Exception ex)
                 {
                     todoOk = false;
-                    continue;
-                }
-
-                bool cargoLocalCorrecto = this.FW_GuardarXmlCFDi_en_PDVtblFacturacion(strFolio, strCFDi);
-                if (!cargoLocalCorrecto) {
-                    File.AppendAllText(fileNameLog, "  No se pudo guardar el Folio de Factura: " +  strFolio + Environment.NewLine);
-                    todoOk = false;
-                } else {
-                    File.AppendAllText(fileNameLog, "  Se guardó el Folio de Factura: " +  strFolio + Environment.NewLine);
-
-                    #region "Confirma actualización en Servicio Web y elimina de la nube"
-
-                    // Deleting from the cloud happens only after the local save, so a folio that
-                    // failed locally is offered again on the next run.
-                    string strRespuestaElimina = this.FW_EliminarTicket(strFolio);
-                    // Convert.ToBoolean throws when the parser returns an empty string, i.e. when
-                    // the reply has no "Respuesta" key.
-                    bool blnResElim = System.Convert.ToBoolean(JSONParser("Respuesta", strRespuestaElimina));
-                    if (!blnResElim) 
-                        todoOk = false ;
-                    if (blnResElim)
-                        File.AppendAllText(fileNameLog, "  Se eliminó de la nube la Factura: " + strFolio + Environment.NewLine);
-                    else
-                        File.AppendAllText(fileNameLog, "  No se pudo eliminar de la nube la Factura: " + strFolio + Environment.NewLine);
-
-                    #endregion
+                    File.AppendAllText(fileNameLog, "  Error al procesar el Folio: " + strFolio + " " + ex.Message + Environment.NewLine);
                 }
             }
             #endregion
