@@ -24,6 +24,7 @@ namespace LorroRo
             encoder.QRCodeErrorCorrect = QRCodeEncoder.ERROR_CORRECTION.M;
             Bitmap image = encoder.Encode(dataToEncode, Encoding.UTF8);
             image.Save(stream, ImageFormat.Jpeg);
+            stream.Position = 0;
             return stream;
         }
 
@@ -33,9 +34,18 @@ namespace LorroRo
         public void GenerateAndSaveDisk(string dataToEncode, string path)
         {
             QRCodeEncoder encoder = new QRCodeEncoder();
-            using (var sw = new StreamWriter(@"C:\temp\QRGenerator.txt"))
+            try
             {
-                sw.Write("QR Generator PSServicioCFdi Entrada");
+                using (var sw = new StreamWriter(@"C:\temp\QRGenerator.txt"))
+                {
+                    sw.Write("QR Generator PSServicioCFdi Entrada");
+                }
+            }
+            catch (IOException)
+            {
+            }
+            catch (System.UnauthorizedAccessException)
+            {
             }
             encoder.QRCodeEncodeMode = QRCodeEncoder.ENCODE_MODE.BYTE;
             encoder.QRCodeScale = 3;
