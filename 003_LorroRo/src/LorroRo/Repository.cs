@@ -220,8 +220,8 @@ namespace LorroRo
                 sRutaXML += "\\";
                 // The trailing backslash is collapsed when the path already ends in one, e.g.
                 // "C:\\xml\\" becomes "C:\\xml\\"; this also collapses any doubled backslash
-                // inside the path.
-                sRutaXML = sRutaXML.Replace(@"\\", @"\");
+                // inside the path. A leading network-share prefix is kept.
+                sRutaXML = (sRutaXML.StartsWith(@"\\") ? @"\" : "") + sRutaXML.Replace(@"\\", @"\");
                 if (!System.IO.Directory.Exists(sRutaXML))
                     System.IO.Directory.CreateDirectory(sRutaXML);
                 xmlDoc.Save(sRutaXML + folioInterno + ".XML"); 
@@ -260,9 +260,9 @@ namespace LorroRo
             // New rows start with status 0; the receipt path uses 1.
             string strEstCFDi = "0";
             string strFolioFiscal = eComprobante.Attributes["Folio"].Value;
-            // Lowercase "serie" and "anoAprobacion" are read here while the other attributes are
+            // Lowercase "anoAprobacion" is read here while the other attributes are
             // capitalised; missing optional ones become empty or "0".
-            string strSerieFiscal = eComprobante.Attributes["serie"] == null ? "" : eComprobante.Attributes["serie"].Value;
+            string strSerieFiscal = eComprobante.Attributes["Serie"] == null ? "" : eComprobante.Attributes["Serie"].Value;
             string strMsg = "";
             string sello = eComprobante.Attributes["Sello"].Value;
             string anioAprobacion = (eComprobante.Attributes["anoAprobacion"] != null) ? eComprobante.Attributes["anoAprobacion"].Value : "0";
@@ -489,9 +489,8 @@ namespace LorroRo
 
             if (!sRutaRecibosXML.Equals(string.Empty))
             {
-                System.Windows.Forms.MessageBox.Show(sRutaRecibosXML);
                 sRutaRecibosXML += "\\";
-                sRutaRecibosXML = sRutaRecibosXML.Replace(@"\\", @"\");
+                sRutaRecibosXML = (sRutaRecibosXML.StartsWith(@"\\") ? @"\" : "") + sRutaRecibosXML.Replace(@"\\", @"\");
                 if (!System.IO.Directory.Exists(sRutaRecibosXML))
                     System.IO.Directory.CreateDirectory(sRutaRecibosXML);
                 xmlDoc.Save(sRutaRecibosXML + sFolioInterno + ".XML");
