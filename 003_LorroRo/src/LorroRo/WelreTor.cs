@@ -917,9 +917,11 @@ namespace LorroRo
             try
             {
                 this.strArregloTickets = new FacturacionWeb(this._connectionString, this._connectionStringAsistencia).FW_ObtenerTicketsPorEstatus(estatus);                
+                this.iCantidadRegistros = this.strArregloTickets.Length;
             }
             catch (Exception e)
             {
+                this.iCantidadRegistros = 0;
                 MensajeErrorAsignar_SinInternet(e.ToString());
                 return false;
             }
