@@ -46,7 +46,10 @@ namespace CFDi.Tests
                 Assert.Equal("No hay registros en folio: E001-202699", welreTor.strErrorMessage);
             }
             string uuid = (string)Db.Scalar("SELECT TIMBRE_UUID FROM tblRecibosEnc WHERE ID_PERSONA = 'E001' AND ID_PERIODO = 202601");
-            Assert.Contains(uuid, File.ReadAllText("/tmp/cfdi/recibos/E001-202601.XML"));
+            string xml = File.ReadAllText("/tmp/cfdi/recibos/E001-202601.XML");
+            Assert.Contains(uuid, xml);
+            Assert.Contains("ClaveEntFed=\"NUEVO LEON\"", xml);
+            Assert.Contains("<SubsidioAlEmpleo SubsidioCausado=", xml);
             Assert.True(File.Exists("/tmp/cfdi/recibos/E001-202601.PDF"));
         }
 

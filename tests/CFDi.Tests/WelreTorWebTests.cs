@@ -47,6 +47,10 @@ namespace CFDi.Tests
             Assert.True(welreTor.ObtenerTicketsPorFacturar());
             Assert.Equal(new[] { "NV0101" }, welreTor.strArregloTickets);
 
+            Assert.True(welreTor.ObtenerTicketsPorEstatus(3), welreTor.strErrorMessage);
+            Assert.Empty(welreTor.strArregloTickets);
+            Assert.Equal(0, welreTor.iCantidadRegistros);
+
             Assert.True(welreTor.MarcarTicketsArreglo("NV0101", 2), welreTor.strErrorMessage);
             Assert.Equal(new[] { "NV0101@2" }, Tickets("NV0101;NV0102"));
             Assert.False(welreTor.MarcarTicket("NV9999", 2));
@@ -71,6 +75,8 @@ namespace CFDi.Tests
                 Assert.False(welreTor.ObtenerTicketsPorFacturar());
                 Assert.Equal("Usuario o contraseña incorrectos", welreTor.strErrorMessage);
                 Assert.Empty(welreTor.strArregloTickets);
+                Assert.Equal("", welreTor.ConsultarPeticionesPendientes());
+                Assert.Contains("Usuario o contraseña incorrectos", welreTor.strErrorMessage);
             }
             finally
             {
