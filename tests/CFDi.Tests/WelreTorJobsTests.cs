@@ -57,6 +57,9 @@ namespace CFDi.Tests
         public void PaymentsStampAComplementForThePaidInvoice()
         {
             string invoice = Issue("FA00005", 1);
+            // Paid in two forms: 300 by card and 280 in cash.
+            Db.Execute("UPDATE tblAuxCaja SET IMP_MBA = 300 WHERE REF_DOC = 'AB00001'");
+            Db.Execute("INSERT INTO tblAuxCaja (REF_DOC, COD_FRP, IMP_MBA, COD_MON, REF_PAG) VALUES ('AB00001', 'EF', 280, 1, '')");
             using (new Ui())
             {
                 Assert.True(welreTor.GeneraPagos("v3", "AB00001", 6, "a@b.mx", true, false, 0, null, null, false), Db.Scalar("SELECT ERRORMSG FROM tblFEPendientes") + "");
@@ -65,6 +68,8 @@ namespace CFDi.Tests
             string xml = File.ReadAllText("/tmp/cfdi/xml/AB00001.XML");
             Assert.Contains("IdDocumento=\"" + invoice.ToLower() + "\"", xml);
             Assert.Contains("ImporteSaldoInsoluto=\"580.00\"", xml);
+            Assert.Contains("FormaPago=\"04\" Moneda=\"MXN\" TipoDeCambio=\"0\" Monto=\"300.00\"", xml);
+            Assert.Contains("FormaPago=\"01\" Moneda=\"MXN\" TipoDeCambio=\"0\" Monto=\"280.00\"", xml);
             Assert.NotNull(Uuid("AB00001", 4));
             Assert.NotNull(Db.Scalar("SELECT ERRORMSG FROM tblFEPendientes WHERE FOLIO = 'AB00009'"));
         }
