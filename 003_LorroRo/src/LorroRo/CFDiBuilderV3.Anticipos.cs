@@ -26,27 +26,17 @@ namespace LorroRo
         private XmlDocument SerializarRequest(object request)
         {
             XmlDocument result = new XmlDocument();
-            try
-            {
-                // The serializer is built from the runtime type of the request, so any request
-                // class can be passed in.
-                XmlSerializer serializer = new XmlSerializer(request.GetType());
-                StringBuilder sb = new StringBuilder();
-                XmlWriter writer = XmlWriter.Create(sb);
-                serializer.Serialize(writer, request);
-                // The writer is flushed and closed before the StringBuilder is read, so all of the
-                // output is in it.
-                writer.Flush();
-                writer.Close();
-                result.LoadXml(sb.ToString());
-            }
-            catch (Exception ex)
-            {
-                // On any exception the message is read and the exception is passed on to the
-                // caller.
-                string mensaje = ex.Message;
-                throw;
-            }
+            // The serializer is built from the runtime type of the request, so any request
+            // class can be passed in. Any exception is passed on to the caller.
+            XmlSerializer serializer = new XmlSerializer(request.GetType());
+            StringBuilder sb = new StringBuilder();
+            XmlWriter writer = XmlWriter.Create(sb);
+            serializer.Serialize(writer, request);
+            // The writer is flushed and closed before the StringBuilder is read, so all of the
+            // output is in it.
+            writer.Flush();
+            writer.Close();
+            result.LoadXml(sb.ToString());
 
             return result;
         }

@@ -29,21 +29,13 @@ namespace LorroRo
         private XmlDocument SerializarRequest(object request)
         {
             XmlDocument doc = new XmlDocument();
-            try
-            {
-                XmlSerializer xml = new XmlSerializer(request.GetType());
-                StringBuilder established = new StringBuilder();
-                XmlWriter writer = XmlWriter.Create(established);
-                xml.Serialize(writer, request);
-                writer.Flush();
-                writer.Close();
-                doc.LoadXml(established.ToString());
-            }
-            catch (Exception ex)
-            {
-                var mess = ex.Message;
-                throw;
-            }
+            XmlSerializer xml = new XmlSerializer(request.GetType());
+            StringBuilder sb = new StringBuilder();
+            XmlWriter writer = XmlWriter.Create(sb);
+            xml.Serialize(writer, request);
+            writer.Flush();
+            writer.Close();
+            doc.LoadXml(sb.ToString());
 
             return doc;
         }
