@@ -316,8 +316,8 @@ namespace LorroRo
             if (folio.Length.Equals(0)) cfdi.Serie = serie;
             else
             {
-                string connFunc = "SELECT COD_CON FROM tblFacturasEnc WHERE FOLIO_FAC = '" + folio.Replace("'", "''") + "'";
-                var strSerieAnt = Repository.ExecuteScalar<string>(connFunc);
+                string consulta = "SELECT COD_CON FROM tblFacturasEnc WHERE FOLIO_FAC = '" + folio.Replace("'", "''") + "'";
+                var strSerieAnt = Repository.ExecuteScalar<string>(consulta);
                 cfdi.Serie = strSerieAnt == "FACT" ? "unica" : strSerieAnt;
                 cfdi.Serie = cfdi.Serie == "" ? "unica" : cfdi.Serie;
             }
@@ -355,11 +355,11 @@ namespace LorroRo
         /// <returns></returns>
         private bool RevisarSiEsFolioAnticipo(string folio)
         {
-            string connFunc = "SELECT COUNT(*) FROM tblEncCargosAbonos AS CA " +
+            string consulta = "SELECT COUNT(*) FROM tblEncCargosAbonos AS CA " +
                 "INNER JOIN tblConceptos AS CO ON CA.CON_CEP = CO.COD_CON " +
                 "WHERE CA.FOL_DOC = '" + folio.Replace("'", "''") + "' AND CO.CFDI_PAGO = 2;"; //Con 2 se identifican los Anticipos
             // A single matching row is enough to treat the folio as an advance.
-            bool isFolioAnticipo = Repository.ExecuteScalar<int>(connFunc) > 0;
+            bool isFolioAnticipo = Repository.ExecuteScalar<int>(consulta) > 0;
             return isFolioAnticipo;
         }
 

@@ -747,12 +747,12 @@ namespace LorroRo {
 
             foreach (string uuidConRespuesta in uuidsConRespuestas.Split(','))
             {
-                string[] tan = uuidConRespuesta.Split(':');
+                string[] partes = uuidConRespuesta.Split(':');
                 // The two lists stay aligned by index, and each answer belongs to the UUID at the
                 // same position. A malformed GUID throws FormatException, and a pair without ':'
                 // throws IndexOutOfRangeException.
-                uuids.Add(new Guid(tan[0]));
-                aceptacionesRechazos.Add(tan[1].Equals("A") ? "Aceptado" : "Rechazado");
+                uuids.Add(new Guid(partes[0]));
+                aceptacionesRechazos.Add(partes[1].Equals("A") ? "Aceptado" : "Rechazado");
             }
 
             LansaNix.Framework.CFDi.Business.Entity.Contract.OperationResult resultado = lansaNixCfdi.ResponderSolicitudCancelacion(

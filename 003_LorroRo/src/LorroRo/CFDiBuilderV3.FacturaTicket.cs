@@ -27,7 +27,7 @@ namespace LorroRo
             {
                 var dtVentas = Repository.FillRecordSet("SELECT COD_CLI, TOT_DOC, SUB_DOC, DES_CLI, IMPORTE_CRED, FEC_VENC, FEC_REG, HORA_REG, COD_EMPRESA, CREDITO, NOTA, IMPTO_INT, 'P01' AS USO_CFDI, '' AS CONF_CFDI "
                     + "FROM tblGralVentas WHERE REF_DOC = '" + EscaparValorSql(strFolioTicket) + "'");
-                var eu = Repository.GetEmpresaParametrosGenerales();
+                var parametros = Repository.GetEmpresaParametrosGenerales();
 
                 // An unknown folio stops here, before any other query runs.
                 if (dtVentas.Rows.Count == 0)
@@ -95,7 +95,7 @@ namespace LorroRo
                 importeTotal = 0;
                 errMensaje = "No se pudo enviar ticket.";
 
-                short FacturaDescripcionUnidad = eu.FacturaDescripcionUnidad;
+                short FacturaDescripcionUnidad = parametros.FacturaDescripcionUnidad;
                 //Verificar que el ticket no contenga claves de productos o unidades nulas para evitar una factura con error
 
                 //Generar Encabezado del Comprobante

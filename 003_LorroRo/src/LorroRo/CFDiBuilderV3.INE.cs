@@ -27,7 +27,6 @@ namespace LorroRo
             ParametrosGenerales pg = this.Repository.GetEmpresaParametrosGenerales();
 
             Repository repositoryCfdi = new Repository(this._connectionStringDSN, this._connectionStringAsistencia);
-            string cteV4 = string.Empty;
 
             //Complemento                      
             ComplementoINE complementoINE = new ComplementoINE();

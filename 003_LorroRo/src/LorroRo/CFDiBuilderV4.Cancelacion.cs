@@ -107,9 +107,9 @@ namespace LorroRo
             // = 5.
             if (result.Equals(3))
             {
-                string queryX = "UPDATE tblFacturaElectronica SET ESTATUS_FE = 5 WHERE FOLIO_INTERNO = '" + EscaparSql(strFacturaFolio) + "'";
+                string query = "UPDATE tblFacturaElectronica SET ESTATUS_FE = 5 WHERE FOLIO_INTERNO = '" + EscaparSql(strFacturaFolio) + "'";
 
-                _databaseHelper.ExecuteNonQuery(queryX,
+                _databaseHelper.ExecuteNonQuery(query,
                     PSDataSources.ConexionGlobal);
             }
 

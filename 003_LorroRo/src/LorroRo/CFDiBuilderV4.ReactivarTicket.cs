@@ -163,13 +163,13 @@ namespace LorroRo
 
             strSQL = "SELECT COUNT(*) AS Contador FROM tblFacturasRen WHERE (FOLIO_FAC='" + strFolioSQL + "') AND (COD1_ART='PS_CFDI33_GLOBAL_SAT')";
 
-            int iELDATIX33GLOBALSAT = Repository.ExecuteScalar<int>(strSQL);
+            int iRenglonesGlobalSAT = Repository.ExecuteScalar<int>(strSQL);
 
             strSQL = "SELECT COUNT(*) AS Contador FROM tblFacturasRen WHERE FOLIO_FAC='" + strFolioSQL + "'";
             int iContadorTotalRows = Repository.ExecuteScalar<int>(strSQL);
 
             // A folio with no lines gives 0 == 0 here.
-            if (RFCCliente == "XAXX010101000" && iELDATIX33GLOBALSAT == iContadorTotalRows)
+            if (RFCCliente == "XAXX010101000" && iRenglonesGlobalSAT == iContadorTotalRows)
                 result = true;
 
             return result;

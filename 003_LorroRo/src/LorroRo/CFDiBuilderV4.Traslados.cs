@@ -37,11 +37,11 @@ namespace LorroRo
             DataTable dtObservaciones;
             IDictionary<int, decimal> impuestosTasa = new Dictionary<int, decimal>();
             string cadenaCredencialesBuzon = "";
-            bool installmentpayment = false;
+            bool notaVtaPorGral = false;
 
             // "00" goes down the same path as an invoice. The only difference is the
-            // installmentpayment flag.
-            if (strTipoDocto == "00") { strTipoDocto = "01"; installmentpayment = true; }
+            // notaVtaPorGral flag.
+            if (strTipoDocto == "00") { strTipoDocto = "01"; notaVtaPorGral = true; }
 
             // All three header queries alias their columns to the same names (TOT_DOC, SUB_DOC,
             // FEC_FAC and so on), so later reads do not depend on which table was used.

@@ -671,13 +671,13 @@ namespace LorroRo
             }
             else
             {
-                var cldi = new LansaNix.Framework.CFDi.Engine.CFDi();
+                var cfdi = new LansaNix.Framework.CFDi.Engine.CFDi();
 
                 // With FacturaElectronicaCancelaSAT 0 the broker cancels by itself; otherwise the
                 // private key and its password from the general parameters are sent along.
                 if (parametrosGenerales.FacturaElectronicaCancelaSAT == 0)
                 {
-                    bFlag = cldi.CancelarFactura(strUsuarioBroker, 
+                    bFlag = cfdi.CancelarFactura(strUsuarioBroker, 
                         strPasswordBroker, strDestinatarioRFC, 
                         strUUID, strFacturaFolio, out strMensajeError);
                 }
@@ -687,7 +687,7 @@ namespace LorroRo
                         Convert.FromBase64String(parametrosGenerales.FacturaElectronicaLlave);
                     string passwordLlavePrivada = parametrosGenerales.FacturaElectronicaLlavePassword;
 
-                    var rsltCancelacionFactura = cldi.CancelarFactura(strUsuarioBroker, strPasswordBroker,
+                    var rsltCancelacionFactura = cfdi.CancelarFactura(strUsuarioBroker, strPasswordBroker,
                                                                       strDestinatarioRFC, strUUID,
                                                                       strFacturaFolio, passwordLlavePrivada, llavePrivada);
 

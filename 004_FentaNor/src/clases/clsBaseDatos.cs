@@ -194,17 +194,17 @@ namespace FentaNor.clases
                 mensaje = sentencia;
                 DbDataAdapter dataAdapter;
                 System.Data.Common.DbProviderFactory proveedorBD = null;
-                string dataEste = "System.Data.";
+                string nombreProveedor = "System.Data.";
                 switch (TipoBaseDatos)
                 {
                     case "MySQL":
-                        dataEste += "Odbc";
+                        nombreProveedor += "Odbc";
                         break;
                     case "MSSQL":
-                        dataEste += "SqlClient";
+                        nombreProveedor += "SqlClient";
                         break;
                 }
-                proveedorBD = System.Data.Common.DbProviderFactories.GetFactory(dataEste);
+                proveedorBD = System.Data.Common.DbProviderFactories.GetFactory(nombreProveedor);
                 DbCommand cmdBD = null;
                 cmdBD = proveedorBD.CreateCommand();
                 cmdBD.CommandText = sentencia;
