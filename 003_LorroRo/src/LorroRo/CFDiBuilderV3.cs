@@ -1680,7 +1680,7 @@ namespace LorroRo
                         if (alCfdiRelacionados.Count > 0)
                         {
                             CfdiRelacionado.CfdiRelacionado = alCfdiRelacionados.ToArray();
-                            CfdiRelacionado.TipoRelacion = "07";
+                            CfdiRelacionado.TipoRelacion = Constantes.RelacionAnticipos;
 
                             objCFDiRequestV3.CfdiRelacionados = CfdiRelacionado;
 

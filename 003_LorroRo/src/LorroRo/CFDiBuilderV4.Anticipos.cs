@@ -185,8 +185,8 @@ namespace LorroRo
             // Passing an empty folio skips the header lookup, so the series here is always
             // "unica".
             DefinirSerie(beanFactura, "", "unica");
-            AsignarFormaDePago(beanFactura, "30", FormaPago.Anticipo);
-            AsignarMetodoDePago(beanFactura, c_MetodoPago.PUE, "PUE");
+            AsignarFormaDePago(beanFactura, Constantes.FormaPago30_AnticipoOtros, FormaPago.Anticipo);
+            AsignarMetodoDePago(beanFactura, c_MetodoPago.PUE, Constantes.MetodoPagoPUE);
 
             //Seccion para CFDiRelacionado (En caso de tener Relaciones).
             var listaCfdiRelacionados = new List<ComprobanteCfdiRelacionadosCfdiRelacionado>();
@@ -219,7 +219,7 @@ namespace LorroRo
                 relacionadoAnticipos.CfdiRelacionado = listaCfdiRelacionados.ToArray();
                 // Relation "07" is attached only when at least one related document was found.
                 // Otherwise CfdiRelacionados stays unset.
-                relacionadoAnticipos.TipoRelacion = "07";
+                relacionadoAnticipos.TipoRelacion = Constantes.RelacionAnticipos;
                 beanFactura.CfdiRelacionados = relacionadoAnticipos;
             }
 

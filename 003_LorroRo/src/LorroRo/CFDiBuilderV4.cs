@@ -1809,7 +1809,7 @@ namespace LorroRo
                         if (cfdiDataRelated.Count > 0)
                         {
                             comprobanteCfdi.CfdiRelacionado = cfdiDataRelated.ToArray();
-                            comprobanteCfdi.TipoRelacion = "07"; // relación de factura con anticipos
+                            comprobanteCfdi.TipoRelacion = Constantes.RelacionAnticipos; // relación de factura con anticipos
                             complexType.CfdiRelacionados = comprobanteCfdi;
 
                             // Patch para forzar al sistema a marcar la nota de venta usada como anticipo
