@@ -461,7 +461,7 @@ namespace LorroRo
                             concepto.Unidad = row["COD_UND"].ToString();
 
                         if (Convert.ToDecimal(row["EQV_UND"]) != 1)
-                            concepto.Unidad = concepto.Unidad + " (" + Convert.ToDecimal(Math.Round(Convert.ToDecimal(row["EQV_UND"]))) + ")";
+                            concepto.Unidad = concepto.Unidad + " (" + Math.Round(Convert.ToDecimal(row["EQV_UND"])) + ")";
                     }
                     concepto.Cantidad = Convert.ToDecimal(row["CAN_ART"].ToString());
 
@@ -609,7 +609,7 @@ namespace LorroRo
                                 concepto.Unidad = row["COD_UND"].ToString();
 
                             if (Convert.ToDecimal(row["EQV_UND"]) != 1)
-                                concepto.Unidad = concepto.Unidad + " (" + Convert.ToDecimal(Math.Round(Convert.ToDecimal(row["EQV_UND"]))) +
+                                concepto.Unidad = concepto.Unidad + " (" + Math.Round(Convert.ToDecimal(row["EQV_UND"])) +
                                                   ")";
                         }
                         concepto.Cantidad = Convert.ToDecimal(row["CAN_DEV"].ToString());

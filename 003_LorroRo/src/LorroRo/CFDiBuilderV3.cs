@@ -1450,7 +1450,7 @@ namespace LorroRo
                     // giving a rate of 0.16. IMP_DOC must differ from IVA_DOC, or the division
                     // throws.
                     if (Convert.ToDecimal(rsDatosIVAG.Rows[0]["POR_IMP"]).Equals(0))
-                        impTraslado.Tasa = Convert.ToDecimal(Math.Round(Convert.ToDecimal((decimal)rsDatosIVAG.Rows[0]["IMP_DOC"] * 100 / ((decimal)rsDatosIVAG.Rows[0]["IMP_DOC"] - (decimal)rsDatosIVAG.Rows[0]["IVA_DOC"]) - 100), 0));
+                        impTraslado.Tasa = Math.Round((decimal)rsDatosIVAG.Rows[0]["IMP_DOC"] * 100 / ((decimal)rsDatosIVAG.Rows[0]["IMP_DOC"] - (decimal)rsDatosIVAG.Rows[0]["IVA_DOC"]) - 100, 0);
                     else
                         impTraslado.Tasa = Convert.ToDecimal(rsDatosIVAG.Rows[0]["POR_IMP"]);
                     impTraslado.Tasa = impTraslado.Tasa / 100;

@@ -547,7 +547,7 @@ namespace LorroRo
                     DataTable barCodeTable = Repository.FillRecordSet("SELECT COD_BARRAS FROM tblUndCosPreArt WHERE COD1_ART = '" + EscaparValorSql(row["COD1_ART"].ToString()) + "' AND COD_UND = '" + EscaparValorSql(row["COD_UND"].ToString()) + "'");
                     // The barcode registered for this article and unit is preferred. When there is
                     // no row or the barcode is empty, the article code is used.
-                    cptoVta.Clave = barCodeTable.Rows.Count.Equals(0) || barCodeTable.Rows[0][0].Equals((object)string.Empty) ? row["COD1_ART"].ToString() : barCodeTable.Rows[0]["COD_BARRAS"].ToString();
+                    cptoVta.Clave = barCodeTable.Rows.Count.Equals(0) || barCodeTable.Rows[0][0].Equals(string.Empty) ? row["COD1_ART"].ToString() : barCodeTable.Rows[0]["COD_BARRAS"].ToString();
                     // This is the discounted unit value plus the first tax rate applied to it:
                     // (100 - 10) + (100 - 10) * 16 / 100 = 104.40. The second tax is not included.
                     decimal descuentoUnitario = cptoVta.Cantidad != 0 ? importeConDescuento / cptoVta.Cantidad : importeConDescuento;
@@ -1740,8 +1740,8 @@ namespace LorroRo
             DataTable datosEmisor = Repository.FillRecordSet(sSQL);
             // Both fields fall back to "No Identificado" when there is no row or the first column
             // (CP_EMP) is empty. The fallback for the place name also depends on CP_EMP.
-            complexType.LugarExpedicion = datosEmisor.Rows.Count.Equals(0) || datosEmisor.Rows[0][0].Equals((object)string.Empty) ? "No Identificado" : datosEmisor.Rows[0]["CP_EMP"] + "";
-            complexType.LugarDeExpedicion = datosEmisor.Rows.Count.Equals(0) || datosEmisor.Rows[0][0].Equals((object)string.Empty) ? "No Identificado" : datosEmisor.Rows[0]["DES_EXPED"].ToString();
+            complexType.LugarExpedicion = datosEmisor.Rows.Count.Equals(0) || datosEmisor.Rows[0][0].Equals(string.Empty) ? "No Identificado" : datosEmisor.Rows[0]["CP_EMP"] + "";
+            complexType.LugarDeExpedicion = datosEmisor.Rows.Count.Equals(0) || datosEmisor.Rows[0][0].Equals(string.Empty) ? "No Identificado" : datosEmisor.Rows[0]["DES_EXPED"].ToString();
 
             // Clave de confirmación del CFDi, si existe
             if (!cargosYAbonosTable.Rows[0]["CONF_CFDI"].ToString().Trim().Equals(string.Empty))
