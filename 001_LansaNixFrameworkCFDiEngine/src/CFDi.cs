@@ -262,12 +262,10 @@ namespace LansaNix.Framework.CFDi.Engine
 
             try
             {
-                //Create the single instance if it does not exist
-                if (FenveRex.Crypto.PKISigner.InstanceSigner == null)
+                //Create the single instance if it does not exist, or again for another certificate or key
+                if (FenveRex.Crypto.PKISigner.InstanceSigner == null || FenveRex.Crypto.PKISigner.InstanceSigner.CertificatePath != certificateB64
+                    || FenveRex.Crypto.PKISigner.InstanceSigner.PrivateKeyPath != privateKeyB64)
                 {
-                    // This branch runs only while InstanceSigner is null. Once the shared signer
-                    // exists, the certificate, key and password passed to a later call reach
-                    // signing only through the fallback in the catch below.
                     FenveRex.Crypto.PKISigner.GenerateInstance(certificateB64, privateKeyB64, passwordPrivateKeyB64, true);
                 }
                 //Use the current instance

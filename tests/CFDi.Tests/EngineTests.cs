@@ -62,6 +62,9 @@ namespace CFDi.Tests
             Assert.Contains("|FA100|", pre3.CadenaOriginal);
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(pre3.Documento, 0, 4));
             CFDiTimbradoResponse stamped3 = Stamp(cfdi, pre3, "100");
+            // A seal asked for with another key is signed with that key, not with the first caller's.
+            string cer = CryptoTests.B64("csd.cer"), pwd = CryptoTests.EncryptedPassword(CryptoTests.KeyPassword);
+            Assert.NotEqual(cfdi.GenerarSello(pre3.CadenaOriginal, cer, CryptoTests.B64("csd.key"), pwd), cfdi.GenerarSello(pre3.CadenaOriginal, cer, CryptoTests.B64("otra.key"), pwd));
             Assert.Equal("http://www.sat.gob.mx/cfd/3", stamped3.Factura.NamespaceURI);
             Assert.Equal(stamped3.UUID, stamped3.Factura.GetElementsByTagName("tfd:TimbreFiscalDigital")[0].Attributes["UUID"].Value);
 
