@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 namespace FenveRex.Crypto.Win32
 {
@@ -8,12 +9,12 @@ namespace FenveRex.Crypto.Win32
         /// Inicializa un descriptor de seguridad para que tenga los requisitos 
         /// iniciales de uno relativo.
         /// </summary>
-        /// <param name="pSecurityDescriptor">El descriptor de seguridad a inicializar</param>
+        /// <param name="pSecurityDescriptor">Memoria del descriptor de seguridad a inicializar, reservada por quien llama</param>
         /// <param name="dwRevision">La revisión de la estructura del descriptor de seguridad</param>
         /// <returns>True or False</returns>
         [DllImport("Advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        [return: MarshalAs(UnmanagedType.VariantBool)]
-        internal static extern bool InitializeSecurityDescriptor(out object pSecurityDescriptor, uint dwRevision);
+        [return: MarshalAs(UnmanagedType.Bool)]
+        internal static extern bool InitializeSecurityDescriptor(IntPtr pSecurityDescriptor, uint dwRevision);
         /// <summary>
         /// Establece información en el ACL de descripción seguridad del descriptor seguridad
         /// </summary>
@@ -23,9 +24,9 @@ namespace FenveRex.Crypto.Win32
         /// <param name="bDaclDefaulted">DACL defecto (False)</param>
         /// <returns>True o False</returns>
         [DllImport("Advapi32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
-        [return: MarshalAs(UnmanagedType.VariantBool)]
-        internal static extern bool SetSecurityDescriptorDacl(ref object pSecuritydescriptor, [MarshalAs(UnmanagedType.VariantBool)]bool bDaclPresent,
-            object pDacl,[MarshalAs(UnmanagedType.VariantBool)] bool bDaclDefaulted);
+        [return: MarshalAs(UnmanagedType.Bool)]
+        internal static extern bool SetSecurityDescriptorDacl(IntPtr pSecuritydescriptor, [MarshalAs(UnmanagedType.Bool)]bool bDaclPresent,
+            IntPtr pDacl,[MarshalAs(UnmanagedType.Bool)] bool bDaclDefaulted);
         #endregion
     }
 }
