@@ -55,6 +55,17 @@ namespace CFDi.Tests
             var csd = CacheFacturacion.ObtenerInfoCSD(Db.Dsn, "System.Data.Odbc");
             Assert.Equal(CryptoTests.B64("csd.cer"), csd["Certificado"]);
             Assert.Equal(CryptoTests.B64("csd.key"), csd["LlavePrivada"]);
+
+            // Another connection string, whichever entry point sees it first, reloads the emitter too.
+            CacheFacturacion.ObtenerEmisor(Db.Dsn, "System.Data.Odbc", "1");
+            Db.Execute("UPDATE tblEmpresa SET NOM_EMP = 'OTRA EMPRESA'");
+            CacheFacturacion.CredencialesFactura("Dsn=cfdi;", "System.Data.Odbc");
+            Assert.Equal("OTRA EMPRESA", CacheFacturacion.ObtenerEmisor("Dsn=cfdi;", "System.Data.Odbc", "1").RazonSocial);
+            // An emitter whose certificate could not be read is not kept.
+            Db.Execute("UPDATE tblParametrosGenerales SET FE_CERTIFICADO = NULL");
+            Assert.ThrowsAny<Exception>(() => CacheFacturacion.ObtenerEmisor(Db.Dsn, "System.Data.Odbc", "1"));
+            Db.Reset();
+            Assert.NotNull(CacheFacturacion.ObtenerEmisor(Db.Dsn, "System.Data.Odbc", "1").CertificadoDigital);
         }
 
         [Fact]

@@ -43,8 +43,8 @@ namespace LorroRo
         }
         /// <summary>
         /// Returns the service user and password, loading them on first use. A different connection
-        /// string drops the connection and the loaded flag, so the next read queries the new
-        /// database.
+        /// string drops the connection and every loaded flag, so the next read of each value queries
+        /// the new database.
         /// </summary>
         internal static KeyValuePair<string, string> CredencialesFactura(string cadenaConexion, string proveedor)
         {
@@ -66,10 +66,7 @@ namespace LorroRo
                         if (oConn.ConnectionString != cadenaConexion)
                         {
                             oConn = null;
-                            // Only the credentials flag is reset here; cached emitter and
-                            // certificate data stay until their own entry points see a changed
-                            // connection string.
-                            _valorAsignadoCredenciales = false;
+                            _valorAsignadoCredenciales = _valorAsignadoEmisor = _valorAsignadoCSD = false;
 
                         }
                         else
@@ -104,7 +101,7 @@ namespace LorroRo
                         if (oConn.ConnectionString != cadenaConexion)
                         {
                             oConn = null;
-                            _valorAsignadoEmisor = false;
+                            _valorAsignadoCredenciales = _valorAsignadoEmisor = _valorAsignadoCSD = false;
 
                         }
                         else
@@ -139,7 +136,7 @@ namespace LorroRo
                         if (oConn.ConnectionString != cadenaConexion)
                         {
                             oConn = null;
-                            _valorAsignadoCSD = false;
+                            _valorAsignadoCredenciales = _valorAsignadoEmisor = _valorAsignadoCSD = false;
 
                         }
                         else
@@ -327,9 +324,6 @@ namespace LorroRo
             emisor.ClaveSucursal = dtInstalacion.Rows[0]["COD_SUCU"].ToString();
             emisor.Sucursal = dtInstalacion.Rows[0]["DES_SUCU"].ToString();
 
-            // Marked loaded before regimes and certificate are set; if a later step throws, the
-            // cached emitter lacks them and is not queried again.
-            _valorAsignadoEmisor = true;
             _emisor = emisor;
 
             #endregion
@@ -395,6 +389,9 @@ namespace LorroRo
             // Loads certificate data if not cached; throws if no row gave a Certificado entry or
             // its text is not valid base64.
             emisor.CertificadoDigital = Convert.FromBase64String(InfoCSD["Certificado"]);
+            // Marked loaded only once regimes and certificate are set; if a step throws, the next
+            // read queries again.
+            _valorAsignadoEmisor = true;
         }
         /// <summary>
         /// Reads the seal certificate, key and key password. More than one row would throw on
