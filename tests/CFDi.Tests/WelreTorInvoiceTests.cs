@@ -33,10 +33,25 @@ namespace CFDi.Tests
         public void GeneraFacturaV2StampsItsInvoiceAsCfdi32()
         {
             var welreTor = new WelreTor(Db.Dsn, "");
+            // A charge note of 174 with IVA 24 over two detail rows, 116 and 58.
+            Db.Execute("INSERT INTO tblEncCargosAbonos (FOL_DOC, FOL_GRL, COD_CLI, COD_CON, CON_GRL, CON_CEP, FEC_DOC, HORA_DOC, IMP_DOC, IVA_DOC, POR_IMP) " +
+                "VALUES ('CA00001', 'CA00001', 'C001', 'ACLI', 'ACLI', 'ACLI', CURDATE(), '10:00:00', 174, 24, 16)");
+            Db.Execute("INSERT INTO tblRenCargosAbonos (FOL_DOC, FOL_GRL, IMP_DOC, CON_GRL, CON_CEP) VALUES ('CA00001', 'CA00001', 116, 'ACLI', 'ACLI'), ('CA00001', 'CA00001', 58, 'ACLI', 'ACLI')");
+            // FG00001 as a v2 global invoice, the general public's sales of the day (VTADIA), wholly discounted.
+            Db.Execute("INSERT INTO tblCatArticulos VALUES ('VTADIA', 'VENTA DEL DIA', 'VENTA DEL DIA', '01010101', 'ACT')");
+            Db.Execute("UPDATE tblFacturasRen SET COD1_ART = 'VTADIA', DCTO_GRAL = 100 WHERE FOLIO_FAC = 'FG00001'");
             using (new Ui())
+            {
                 Assert.True(welreTor.GeneraFactura("v2", "FA00003", 1, "a@b.mx", true, false, 0, false));
+                Assert.True(welreTor.GeneraFactura("v2", "CA00001", 2, "a@b.mx", true, false, 0, false));
+                Assert.True(welreTor.GeneraFactura("v2", "FG00001", 1, "a@b.mx", true, true, 0, false));
+            }
             Assert.Contains("Version=\"3.2\"", File.ReadAllText("/tmp/cfdi/xml/FA00003.XML"));
             Assert.NotNull(Db.Scalar("SELECT TIMBRE_UUID FROM tblFacturaElectronica WHERE FOLIO_INTERNO = 'FA00003'"));
+            // Each row takes off its own share of the IVA.
+            string cargo = File.ReadAllText("/tmp/cfdi/xml/CA00001.XML");
+            Assert.Contains("Importe=\"100.00\"", cargo);
+            Assert.Contains("Importe=\"50.00\"", cargo);
         }
 
         [Fact]

@@ -78,14 +78,14 @@ namespace LorroRo
             try
             {
                 var cfdSat = new LansaNix.Framework.CFDi.Engine.CFDi();
-                // Exceptions from the engine are swallowed. datosPreFactura then keeps the empty
-                // OperationResult, so the ErrorResponse branch is skipped and nothing is shown or
-                // recorded.
+                // An exception from the engine becomes an ErrorResponse, so the branch below shows
+                // it and records the invoice as pending.
                 generado = cfdSat.GenerarPrefacturaV2(cfdiRequest, noCertificado, cer, out datosPreFactura);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 generado = false;
+                datosPreFactura = new ErrorResponse { ErrorID = "CFDi-9999", Mensaje = ex.Message };
             }
 
             if (generado)
@@ -345,7 +345,7 @@ namespace LorroRo
                        "SUM(tblFacturasRen.IMP1_ART) AS IMP1_ART, SUM(tblFacturasRen.IMP2_ART) AS IMP2_ART, tblFacturasRen.EQV_UND, " +
                        "tblFacturasRen.DECTO_ADI, tblFacturasRen.COD_MON, SUM(tblFacturasRen.IMP1_REG) AS IMP1_REG, SUM(tblFacturasRen.IMP2_REG) AS IMP2_REG, " +
                        "tblFacturasRen.COD1_IMP, tblFacturasRen.COD2_IMP, SUM(tblFacturasRen.IMPTO_IMP) AS IMPTO_IMP, tblFacturasRen.TIP_CAM, " +
-                       "tblFacturasRen.NUM_MOV, tblFacturasRen.DCTO_GRAL, SUM(tblFacturasRen.PCIO_UNI) AS PCIO_UNI, '' AS NUM_LOT, FEC_CAD, " +
+                       "tblFacturasRen.NUM_MOV, tblFacturasRen.DCTO_GRAL, SUM(tblFacturasRen.PCIO_UNI) AS PCIO_UNI, SUM(tblFacturasRen.IMP_SINDESC) AS IMP_SINDESC, '' AS NUM_LOT, FEC_CAD, " +
                        "tblCatArticulos.DES2_ART as DES1_ART, '0' AS UND_CFDI, 'No Aplica' AS DES_UND " +
                        "FROM (tblFacturasRen INNER JOIN tblCatArticulos ON tblFacturasRen.COD1_ART = tblCatArticulos.COD1_ART) " +
                        "WHERE FOLIO_FAC='" + folioSql + "' GROUP BY FOLIO_FAC;");
@@ -371,10 +371,10 @@ namespace LorroRo
                     {
                         // With the discount broken out, the sale price is grossed back up by the
                         // general discount. For example, PCIO_VEN 90 with DCTO_GRAL 10 gives 90 /
-                        // (100 - 10) * 100 = 100. A DCTO_GRAL of 100 makes the decimal division
-                        // throw DivideByZeroException.
-                        dClave = Convert.ToDecimal(row["PCIO_VEN"]) /
-                            (Convert.ToDecimal(100) - Convert.ToDecimal(row["DCTO_GRAL"])) * 100;
+                        // (100 - 10) * 100 = 100. A DCTO_GRAL of 100 takes the amount before
+                        // discount per unit instead.
+                        dClave = Convert.ToDecimal(row["DCTO_GRAL"]) == 100 ? Convert.ToDecimal(row["IMP_SINDESC"]) / Convert.ToDecimal(row["CAN_ART"]) :
+                            Convert.ToDecimal(row["PCIO_VEN"]) / (Convert.ToDecimal(100) - Convert.ToDecimal(row["DCTO_GRAL"])) * 100;
                         concepto.Importe = Convert.ToDecimal(row["IMP_SINDESC"]);
                     }
                     else
@@ -669,9 +669,11 @@ namespace LorroRo
                         foreach (DataRow dRow in rsFactura.Rows)
                         {
                             var concept = new Concepto();
-                            // Each detail row subtracts the header's full IVA_DOC. For example,
-                            // rows of 116 and 58 with a header IVA of 24 give 92 and 34.
-                            concept.Importe = Convert.ToDecimal(dRow["IMP_DOC"].ToString()) - Convert.ToDecimal(res.Rows[0]["IVA_DOC"]);
+                            // Each detail row subtracts its share of the header's IVA_DOC. For
+                            // example, rows of 116 and 58 with a header of 174 and IVA 24 give 100
+                            // and 50.
+                            decimal ivaEncabezado = Convert.ToDecimal(res.Rows[0]["IVA_DOC"]);
+                            concept.Importe = Convert.ToDecimal(dRow["IMP_DOC"].ToString()) - (ivaEncabezado == 0 ? 0 : Math.Round(Convert.ToDecimal(dRow["IMP_DOC"]) * ivaEncabezado / Convert.ToDecimal(res.Rows[0]["TOT_DOC"]), 2));
                             concept.ValorUnitario = concept.Importe;
 
                             concept.Descripcion = dRow["CON_CEP"].ToString() + " - " + dRow["CON_GRL"].ToString();
