@@ -94,9 +94,11 @@ namespace CFDi.Tests
             Assert.NotNull(Uuid("FA00006", 7));
             Assert.Contains("UUID=\"" + advance + "\"", File.ReadAllText("/tmp/cfdi/xml/FA00006.XML"));
 
+            // Also on a database that refuses a column outside an aggregate (ONLY_FULL_GROUP_BY).
+            var estricto = new WelreTor(Db.Dsn + "InitStmt=SET SESSION sql_mode='ONLY_FULL_GROUP_BY';", "");
             using (new Ui())
             {
-                Assert.True(welreTor.GeneraAnticipos("v3", "AN00001", 7, "a@b.mx"), welreTor.strErrorMessage);
+                Assert.True(estricto.GeneraAnticipos("v3", "AN00001", 7, "a@b.mx"), estricto.strErrorMessage);
                 Assert.False(welreTor.GeneraAnticipos("v3", "AN00001", 1, "a@b.mx"));
             }
             Assert.NotNull(Uuid("AN00001", 7));

@@ -433,7 +433,7 @@ namespace LorroRo
                 cfdiRequestV3.CfdiRelacionados = cfdiRelacionados;
             }
 
-            sql = "SELECT SUM(IMP_DOC) AS IMP_DOC, SUM(IVA_DOC) AS IVA_DOC, POR_IMP FROM " +
+            sql = "SELECT SUM(IMP_DOC) AS IMP_DOC, SUM(IVA_DOC) AS IVA_DOC, MAX(POR_IMP) AS POR_IMP FROM " +
                 "tblEncCargosAbonos WHERE FOL_DOC ";
             // If the folio is an advance, the amounts come from that folio alone. Otherwise they
             // come from the quoted list of related folios built in the loop.
