@@ -235,6 +235,9 @@ namespace CFDi.Tests
         public void ReactivatingATicketOfTheGlobalInvoiceStampsItsNote()
         {
             Issue("FG00001", 1);
+            // NV0007 also pays a local tax of 3%.
+            Db.Execute("INSERT INTO tblImpuestos VALUES (4, 'ISH 3%', 3, 3, '', 0, 0, 0)");
+            Db.Execute("UPDATE tblFacturasRen SET COD2_IMP = 4, IMP2_ART = 3, IMP2_REG = 3 WHERE FOLIO_FAC = 'FG00001' AND FOLIO_NV = 'NV0007'");
             using (new Ui())
             {
                 Assert.True(welreTor.ReactivarTicketEnGlobal("v3", "NV0007", "FG00001", 1, "a@b.mx"), welreTor.strErrorMessage);
@@ -242,7 +245,16 @@ namespace CFDi.Tests
             }
             Assert.NotNull(Db.Scalar("SELECT FOLIO FROM tblFEPendientes WHERE FOLIO = 'FA00001'"));
             Assert.NotNull(Uuid("NV0007", 1));
-            Assert.Contains("TipoRelacion", File.ReadAllText("/tmp/cfdi/xml/NV0007.XML"));
+            string nota = File.ReadAllText("/tmp/cfdi/xml/NV0007.XML");
+            Assert.Contains("TipoRelacion", nota);
+            Assert.Contains("Total=\"119.00\"", nota);
+            Assert.Contains("<ImpuestosLocales", nota);
+            // The v4 builder does the same.
+            using (new Ui())
+                Assert.True(new CFDiBuilderV4(Db.Dsn, "").ReactivarTicketEnGlobal("NV0007", "FG00001", 1, "a@b.mx", false, false));
+            nota = File.ReadAllText("/tmp/cfdi/xml/NV0007.XML");
+            Assert.Contains("Total=\"119.00\"", nota);
+            Assert.Contains("<ImpuestosLocales", nota);
         }
     }
 }

@@ -518,8 +518,17 @@ namespace LorroRo
             // 1050.96.
             oRequest.TotalFacturar = Math.Round((oRequest.SubTotal - oDescuento.TotalDescuento + oRequest.Impuestos.TotalImpuestosTrasladados
                                                     - oRequest.Impuestos.TotalImpuestosRetenidos), 2);
+            // The local taxes found go into their complement, and their net is added to the total.
             if (oImpuestosLocales != null)
+            {
+                oImpuestosLocales.TotaldeTraslados = ltImpuestosLocalesTras.Sum(P => P.Importe);
+                oImpuestosLocales.TotaldeRetenciones = ltImpuestosLocalesRet.Sum(P => P.Importe);
+                oImpuestosLocales.TrasladosLocales = ltImpuestosLocalesTras;
+                oImpuestosLocales.RetencionesLocales = ltImpuestosLocalesRet;
+                oRequest.Complemento = new Complemento();
+                oRequest.Complemento.Complementos.Add(oImpuestosLocales);
                 oRequest.TotalFacturar += Math.Round(oImpuestosLocales.TotaldeTraslados - oImpuestosLocales.TotaldeRetenciones, 2);
+            }
             #endregion
 
             oRequest.NotaDeVentas = new List<string>();

@@ -548,8 +548,17 @@ namespace LorroRo
             // - 30 + 11.20 - 0 = 81.20.
             request.TotalFacturar = Math.Round(request.SubTotal - descuentoGral.TotalDescuento + request.Impuestos.TotalImpuestosTrasladados - request.Impuestos.TotalImpuestosRetenidos, 2);
 
-            // The net local taxes are added only when at least one local tax was found.
-            if (implocales != null) request.TotalFacturar += Math.Round(implocales.TotaldeTraslados - implocales.TotaldeRetenciones, 2);
+            // The local taxes found go into their complement, and their net is added to the total.
+            if (implocales != null)
+            {
+                implocales.TotaldeTraslados = impuestosLocalesTraslados.Sum(P => P.Importe);
+                implocales.TotaldeRetenciones = impuestosLocalesRetenciones.Sum(P => P.Importe);
+                implocales.TrasladosLocales = impuestosLocalesTraslados;
+                implocales.RetencionesLocales = impuestosLocalesRetenciones;
+                request.Complemento = new Complemento();
+                request.Complemento.Complementos.Add(implocales);
+                request.TotalFacturar += Math.Round(implocales.TotaldeTraslados - implocales.TotaldeRetenciones, 2);
+            }
 
             request.NotaDeVentas = new List<string>();
             request.NotaFactura = string.Empty;
